@@ -1,0 +1,18 @@
+using Microsoft.Exchange.WebServices.Data;
+
+namespace DorroVo
+{
+    public class Office365ContactProvider : ContactProvider
+    {
+        /// <summary>
+        /// Signs in interactively; on failure service stays null and IsCancelled records whether
+        /// the user cancelled.
+        /// </summary>
+        public Office365ContactProvider(string clientId)
+        {
+            ExchangeService service;
+            (service, IsCancelled) = ExchangeUtility.ConnectToService(clientId);
+           this.service = service;
+        }
+    }
+}

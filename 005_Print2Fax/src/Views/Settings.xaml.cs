@@ -1,0 +1,22 @@
+using P2FChildWindow;
+
+namespace Print2Fax.Views
+{
+    /// <summary>
+    /// Interaction logic for Settings.xaml
+    /// </summary>
+    public partial class Settings : ChildWindow
+    {
+        #region Public Constructor
+
+        /// <summary>
+        /// Child window for user settings; all logic sits in the bound view model.
+        /// </summary>
+        public Settings()
+        {
+            this.InitializeComponent();
+        }
+
+        #endregion Public Constructor
+    }
+}
