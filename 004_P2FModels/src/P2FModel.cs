@@ -14,19 +14,28 @@ namespace P2FModels
     {
         Outlook,
         Exchange,
-        Office365
+        Office365,
+        OUTLOOK = Outlook,
+        EXCHANGE = Exchange,
+        OFFICE365 = Office365
     }
 
     public enum TransportType
     {
         emapi,
         emailclient,
-        webserviceclient
+        webserviceclient,
+        OutlookIntegration,
+        DefaultClientEmail,
+        DirectSubmission,
+        APIService,
+        TIFF,
+        EModal
     }
 
-    public enum WindowResult { Yes, Skip, Close }
-    public enum ContactStatus { InProgress = 1, Submitted, Failed }
-    public enum EmailNotification { Required, Ask, None }
+    public enum WindowResult { Yes, Skip, Close, SendInFax, Save }
+    public enum ContactStatus { InProgress = 1, Submitted, Failed, Sent }
+    public enum EmailNotification { Required, Ask, None, Yes, OnceOnly, Disable }
 
     public static class AddressBookFolderType
     {
@@ -51,6 +60,14 @@ namespace P2FModels
         Outlook = 2,
         LinkRemoteLocation,
         Exchange,
-        Office365
+        Office365,
+        Imported = Remote,
+        Shared = LinkRemoteLocation,
+        PublicFax,
+        PublicTop,
+        PublicEmail,
+        Contacts,
+        ExchangeContacts,
+        Office365Contacts
     }
 }

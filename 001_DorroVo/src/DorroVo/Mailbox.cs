@@ -9,5 +9,11 @@ namespace DorroVo
         public bool IsDefaultMailbox { get; set; }
 
         public Mailbox() { }
+
+        public Mailbox(string mailboxName, bool isDefaultMailbox)
+        {
+            MailboxName = mailboxName;
+            IsDefaultMailbox = isDefaultMailbox;
+        }
     }
 }
