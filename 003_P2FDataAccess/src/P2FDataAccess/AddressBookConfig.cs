@@ -1062,9 +1062,8 @@ namespace P2FDataAccess
 
                 // Call the Deserialize method and cast to the object type.
                 ContactStoreProvider.LocalContactStore contactStore = serializer.Deserialize(reader) as LocalContactStore;
-                // Remembering the source path lets the store be written back to the same file
-                // later.
-                contactStore.SetLocation(filePathContactStore);//store the location it was deseriliazed from, so its easier for us to update it in place later
+                // Remembering the source folder lets the store be written back in place later.
+                contactStore.SetLocation(Path.GetDirectoryName(filePathContactStore));//store the folder it was deseriliazed from, so its easier for us to update it in place later
                 return contactStore;
             }
         }

@@ -161,5 +161,110 @@ namespace P2FDataAccess
                 return office365ClientId;
             }
         }
+
+        private static readonly System.Collections.Generic.Dictionary<string, string> settings = new System.Collections.Generic.Dictionary<string, string>();
+
+        public static string AboutLogo { get { return Read("AboutLogo", ""); } }
+        public static string AboutText { get { return Read("AboutText", ""); } }
+        public static string AssemblyVersion { get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); } }
+        public static string CompanyName { get { return Read("CompanyName", ""); } }
+        public static string Splash { get { return Read("Splash", ""); } }
+        public static bool IsBranded { get { return ReadBoolean("IsBranded", false); } }
+        public static string EmailIdForTechnicalSupport { get { return Read("EmailIdForTechnicalSupport", ""); } }
+        public static string SubjectForTechnicalSupport { get { return Read("SubjectForTechnicalSupport", "Print2Fax technical support"); } }
+        public static int LogFileCapturingDays { get { return ReadInt32("LogFileCapturingDays", 7); } }
+        public static bool DisplayRememberCredentials { get { return ReadBoolean("DisplayRememberCredentials", true); } }
+        public static bool DisplaySendDialog { get { return ReadBoolean("DisplaySendDialog", true); } }
+        public static bool ExcludeSystemCoverPages { get { return ReadBoolean("ExcludeSystemCoverPages", false); } }
+        public static bool RequireReferenceCode { get { return ReadBoolean("RequireReferenceCode", false); } }
+        public static bool FirstRun { get { return ReadBoolean("FirstRun", true); } }
+        public static bool IsCommandLineCredentialsPassed { get { return ReadBoolean("IsCommandLineCredentialsPassed", false); } }
+        public static string DefaultAddressBook { get { return Read("DefaultAddressBook", "Default"); } }
+        public static string TransportType { get { return Read("TransportType", "APIService"); } }
+        public static string FaxWebServiceUrl { get { return Read("FaxWebServiceUrl", "https://faxws.faxservice.example/c3faxws/c3faxws.asmx"); } }
+        public static string Authority { get { return Read("Authority", ""); } }
+        public static string ClientId { get { return Read("ClientId", ""); } }
+        public static string Scope { get { return Read("Scope", "openid offline_access"); } }
+        public static string RedirectUri { get { return Read("RedirectUri", ""); } }
+        public static string GrantType { get { return Read("GrantType", "password"); } }
+        public static string ROPCEndPoint { get { return Read("ROPCEndPoint", ""); } }
+        public static string TokenBaseAddress { get { return Read("TokenBaseAddress", ""); } }
+        public static int AccessTokenThreshold { get { return ReadInt32("AccessTokenThreshold", 300); } }
+
+        public static bool AgreeLicenseAgreement { get { return ReadBoolean("AgreeLicenseAgreement", false); } set { Write("AgreeLicenseAgreement", value.ToString()); } }
+        public static bool EnableRequiresLogin { get { return ReadBoolean("EnableRequiresLogin", true); } set { Write("EnableRequiresLogin", value.ToString()); } }
+        public static bool DisableLogin { get { return ReadBoolean("DisableLogin", false); } set { Write("DisableLogin", value.ToString()); } }
+        public static bool RememberCredentialsOnApplicationExit { get { return ReadBoolean("RememberCredentialsOnApplicationExit", false); } set { Write("RememberCredentialsOnApplicationExit", value.ToString()); } }
+        public static string WebServiceUsername { get { return Read("WebServiceUsername", ""); } set { Write("WebServiceUsername", value); } }
+        public static string WebServicePassword { get { return Read("WebServicePassword", ""); } set { Write("WebServicePassword", value); } }
+        public static string ServerSideCoverPageName { get { return Read("ServerSideCoverPageName", ""); } set { Write("ServerSideCoverPageName", value); } }
+        public static string SenderName { get { return Read("SenderName", ""); } set { Write("SenderName", value); } }
+        public static string SenderCompany { get { return Read("SenderCompany", ""); } set { Write("SenderCompany", value); } }
+        public static string SenderFax { get { return Read("SenderFax", ""); } set { Write("SenderFax", value); } }
+        public static string SenderPhone { get { return Read("SenderPhone", ""); } set { Write("SenderPhone", value); } }
+        public static string MAPIProfile { get { return Read("MAPIProfile", ""); } set { Write("MAPIProfile", value); } }
+
+        /// <summary>
+        /// Reads a setting from the Application Configuration file once; a missing one takes the default.
+        /// </summary>
+        private static string Read(string key, string defaultValue)
+        {
+            lock (settings)
+            {
+                string value;
+                if (!settings.TryGetValue(key, out value))
+                {
+                    value = System.Configuration.ConfigurationManager.AppSettings[key];
+                    if (value == null)
+                    {
+                        value = defaultValue;
+                        log.WarnFormat("No {0} found in Application Configuration file. Setting to default value: {1}", key, defaultValue);
+                    }
+                    settings[key] = value;
+                }
+                return value;
+            }
+        }
+
+        private static bool ReadBoolean(string key, bool defaultValue)
+        {
+            bool value;
+            return bool.TryParse(Read(key, defaultValue.ToString()), out value) ? value : defaultValue;
+        }
+
+        private static int ReadInt32(string key, int defaultValue)
+        {
+            int value;
+            return int.TryParse(Read(key, defaultValue.ToString()), out value) ? value : defaultValue;
+        }
+
+        /// <summary>
+        /// Keeps the new value and writes it back to the program's Application Configuration file.
+        /// </summary>
+        private static void Write(string key, string value)
+        {
+            lock (settings)
+            {
+                settings[key] = value;
+                try
+                {
+                    System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
+                    if (config.AppSettings.Settings[key] == null)
+                    {
+                        config.AppSettings.Settings.Add(key, value);
+                    }
+                    else
+                    {
+                        config.AppSettings.Settings[key].Value = value;
+                    }
+                    config.Save(System.Configuration.ConfigurationSaveMode.Modified);
+                    System.Configuration.ConfigurationManager.RefreshSection("appSettings");
+                }
+                catch (Exception ex)
+                {
+                    log.Error("Unable to save " + key + " to the Application Configuration file", ex);
+                }
+            }
+        }
     }
 }

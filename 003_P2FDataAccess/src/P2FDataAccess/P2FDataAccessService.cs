@@ -12,6 +12,7 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using Contact = P2FModels.Contact;
+using TransportType = P2FModels.TransportType;
 
 namespace P2FDataAccess
 {
@@ -192,14 +193,12 @@ namespace P2FDataAccess
                     Directory.CreateDirectory(accountFolder);
                 }
 
-                // This path is not used below. The defaults are read from Default.xml in the app
-                // data folder instead.
                 string defaultUserAccountFilePath = GlobalData.GetAccountFilePath(string.Empty);
 
                 log.Info("Attempting to load the default cover page data from default local xml file");
                 // The Print2Fax folder is created above first, so only a missing or unreadable
                 // file can fail here, not a missing folder.
-                P2FModels.UserAccountDataSet.DefaultCoverPageDataTable coverPageDataTable = LocalXMLService.ReadDefaultCoverPageDataTable(accountFolder + "\\Default.xml");
+                P2FModels.UserAccountDataSet.DefaultCoverPageDataTable coverPageDataTable = LocalXMLService.ReadDefaultCoverPageDataTable(defaultUserAccountFilePath);
 
                 // With no rows, DefaultUserCoverPage keeps its previous value.
                 if (coverPageDataTable.Rows.Count > 0)
@@ -738,7 +737,7 @@ namespace P2FDataAccess
                     string contactType = "contact";
                     // The LDAP fallback uses the same credentials. Contact type "contact" lists
                     // distribution lists, each shown as a folder under "All Distributions Lists".
-                    Address[] addresses = GlobalAddressProvider.GetGlobalAddressList(email, password, out Error, contactType);
+                    Address[] addresses = GlobalAddressProvider.GetGlobalAddressList(email, password, ref Error, contactType);
                     if (addresses == null)
                     {
                         response.Message = Error;
@@ -959,7 +958,7 @@ namespace P2FDataAccess
                         //Get Contacts " Global Address List"
 
                         log.Info("Loading contacts from LDAP Server...");
-                        foreach (Address address in GlobalAddressProvider.GetGlobalAddressList(email, password, out Error, contactType))
+                        foreach (Address address in GlobalAddressProvider.GetGlobalAddressList(email, password, ref Error, contactType))
                         {
                             listItems.Add(new Contact()
                             {
@@ -1232,11 +1231,11 @@ namespace P2FDataAccess
             {
                 log.Info("Attempting to load the Outlook MailboxList");
                 OutLookContactProvider outlookContactProvider = new OutLookContactProvider(app);
-                List<P2FModels.Mailbox> mailboxes = new List<P2FModels.Mailbox>();
+                List<DorroVo.Mailbox> mailboxes = new List<DorroVo.Mailbox>();
                 string Error = "";
                 foreach (DorroVo.Mailbox mailbox in outlookContactProvider.GetOutlookMailboxList(ref Error))
                 {
-                    mailboxes.Add(new P2FModels.Mailbox(mailbox.MailboxName, mailbox.IsDefaultMailbox));
+                    mailboxes.Add(new DorroVo.Mailbox(mailbox.MailboxName, mailbox.IsDefaultMailbox));
                 }
                 if (!string.IsNullOrWhiteSpace(Error))
                 {
@@ -2022,7 +2021,7 @@ namespace P2FDataAccess
         {
             try
             {
-                return Path.GetDirectoryName(Path.GetDirectoryName(AddressBookConfig.GetContactStoreProvider(selectedAddressBook).Get(selectedAddressBook).GetLocation()));
+                return Path.GetDirectoryName(AddressBookConfig.GetContactStoreProvider(selectedAddressBook).Get(selectedAddressBook).GetLocation());
             }
             catch (Exception e)
             {

@@ -28,7 +28,7 @@ namespace Print2Fax.Service
 
         private const string ExitProcedureMessage = "Exiting Procedure : {0}";
 
-        private const string CredentialSalt = "<credential-salt>";
+        private const string CredentialSalt = "<encryption-key>";
 
         private const int TokenExpiredCode = -10223;
 
