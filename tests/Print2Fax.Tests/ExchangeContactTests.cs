@@ -71,6 +71,19 @@ namespace Print2Fax.Tests
         }
 
         [Fact]
+        public void ExchangeAddressBooksLoadThroughTheDataAccessService()
+        {
+            Assert.False(P2FDataAccess.P2FDataAccessService.GetExchangeProvider("ann@example.test", "wrong"));
+            Assert.True(P2FDataAccess.P2FDataAccessService.GetExchangeProvider("ann@example.test", "secret"));
+
+            var folders = (System.Collections.Generic.List<P2FModels.AddressBookFolder>)P2FDataAccess.P2FDataAccessService.LoadExchangeFolders("ann@example.test", "secret").Data;
+            Assert.Equal(new[] { "Contacts", "Suppliers" }, folders.Select(f => f.DisplayItem));
+
+            var response = P2FDataAccess.P2FDataAccessService.LoadExchangeAddressBook("ann@example.test", "secret", "Suppliers", "Private Contact Folder");
+            Assert.Equal("Cy Dee|5553000", ((System.Collections.Generic.List<P2FModels.Contact>)response.Data).Select(c => c.Name + "|" + c.Faxnumber).Single());
+        }
+
+        [Fact]
         public void UpdatingAContactThatIsNotThereCannotModify()
         {
             var provider = new ExchangeContactProvider("ann@example.test", "secret");
