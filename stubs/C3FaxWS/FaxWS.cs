@@ -27,6 +27,18 @@ namespace BlueRibbonIP.C3FaxWS.C3FaxWSProxy
     {
         public const string Namespace = "urn:C3FaxWS";
 
+        /// <summary>
+        /// The default address is the FaxWebServiceUrl application setting.
+        /// </summary>
+        public FaxWS()
+        {
+            string url = System.Configuration.ConfigurationManager.AppSettings["FaxWebServiceUrl"];
+            if (url != null)
+            {
+                Url = url;
+            }
+        }
+
         public Dictionary<string, string> CustomHeaders { get; } = new Dictionary<string, string>();
 
         public void AddCustomHeader(string name, string value)

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using P2FDataAccess;
+using P2FModels;
+using Xunit;
+
+namespace Print2Fax.Tests
+{
+    /// <summary>
+    /// Starts the stand-in fax and account server for the tests on the loopback port the
+    /// settings name.
+    /// </summary>
+    public class FaxServerFixture : IDisposable
+    {
+        public readonly string BaseUrl;
+        public readonly string Outbox = Path.Combine(Path.GetTempPath(), "p2f-outbox-" + Guid.NewGuid().ToString("N"));
+        private readonly FaxServer.Server server;
+
+        public FaxServerFixture()
+        {
+            // The port is the one the services' settings in App.config name.
+            BaseUrl = new Uri(ConfigurationManager.AppSettings["AccountManagementWebServiceUrl"]).GetLeftPart(UriPartial.Authority) + "/";
+            server = new FaxServer.Server(new Uri(BaseUrl).Port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), Outbox);
+            server.Start();
+
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// The form request GenericLoginService sends to the token endpoint.
+        /// </summary>
+        public string RequestToken(string user, string password)
+        {
+            using (var client = new WebClient())
+            {
+                var form = new NameValueCollection { { "client_id", "p2f" }, { "scope", "openid" }, { "grant_type", "password" }, { "username", user }, { "password", password } };
+                string json = Encoding.UTF8.GetString(client.UploadValues(BaseUrl + "token", form));
+                int start = json.IndexOf("\"access_token\":\"") + 16;
+                return json.Substring(start, json.IndexOf('"', start) - start);
+            }
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            if (Directory.Exists(Outbox)) Directory.Delete(Outbox, true);
+        }
+    }
+
+    public class FaxServerTests : IClassFixture<FaxServerFixture>, IDisposable
+    {
+        private readonly FaxServerFixture server;
+        private readonly string documents = Path.Combine(Path.GetTempPath(), "p2f-docs-" + Guid.NewGuid().ToString("N"));
+
+        public FaxServerTests(FaxServerFixture server)
+        {
+            this.server = server;
+            Directory.CreateDirectory(documents);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(documents, true);
+        }
+
+        private WebServiceMessage NewMessage(string serviceLocation, string token, string faxNumber)
+        {
+            var message = new WebServiceMessage
+            {
+                ServiceLocation = serviceLocation, AccessToken = token, Header = "reg-1",
+                ServiceUserName = "demo", ServicePassword = "demo123",
+                SenderName = "Dana Moss", RecipientName = "Bob Ray", FaxNumber = faxNumber
+            };
+            File.WriteAllBytes(Path.Combine(documents, "page.tif"), new byte[] { 0x49, 0x49, 0x2A, 0x00, 1, 2, 3 });
+            File.WriteAllBytes(Path.Combine(documents, "letter.pdf"), Encoding.ASCII.GetBytes("%PDF-1.4 letter"));
+            message.FileList.Add(Path.Combine(documents, "page.tif"));
+            message.FileList.Add(Path.Combine(documents, "letter.pdf"));
+            return message;
+        }
+
+        [Fact]
+        public void AFaxIsSentWithBothFilesKeptByteForByte()
+        {
+            string token = server.RequestToken("demo", "demo123");
+            var message = NewMessage(server.BaseUrl + "c3faxws", token, "15551234567");
+
+            Assert.True(message.Send());
+
+            string jobFolder = Path.Combine(server.Outbox, message.JobIdList.Single());
+            Assert.Contains("15551234567", File.ReadAllText(Path.Combine(jobFolder, "job.xml")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(documents, "page.tif")), File.ReadAllBytes(Path.Combine(jobFolder, "file1." + (int)FileType.TiffG3)));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(documents, "letter.pdf")), File.ReadAllBytes(Path.Combine(jobFolder, "file2." + (int)FileType.Pdf)));
+        }
+
+        [Fact]
+        public void ARejectedSendLeavesTheServersError()
+        {
+            var message = NewMessage(server.BaseUrl + "c3faxws", "not-a-token", "15551234567");
+
+            var error = Assert.Throws<P2FLoginException>(() => message.Send());
+            Assert.Equal(-10222, error.ErrorCode);
+            Assert.Contains("Access token is not valid", message.LastError);
+        }
+
+        [Fact]
+        public void TheTokenEndpointRefusesAWrongPassword()
+        {
+            var error = Assert.Throws<WebException>(() => server.RequestToken("demo", "wrong"));
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)error.Response).StatusCode);
+        }
+    }
+}
