@@ -61,7 +61,6 @@ namespace P2FModels
             Message = message;
             Success = success;
             AddressBooks = addressBooks;
-            Data = addressBooks;
         }
     }
 

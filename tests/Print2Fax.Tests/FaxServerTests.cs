@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using P2FDataAccess;
 using P2FModels;
@@ -29,15 +28,6 @@ namespace Print2Fax.Tests
             server = new FaxServer.Server(new Uri(BaseUrl).Port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), Outbox);
             server.Start();
 
-        }
-
-        public static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         /// <summary>
