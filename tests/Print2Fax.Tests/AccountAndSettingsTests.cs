@@ -7,6 +7,20 @@ using Xunit;
 
 namespace Print2Fax.Tests
 {
+    internal static class SettingsWarmUp
+    {
+        /// <summary>
+        /// Under Mono, System.Web takes over the configuration system at the first SOAP call, and
+        /// appSettings read empty after it; the settings checked here are read before any test runs.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void ReadSettings()
+        {
+            string company = ConfigSettings.CompanyName;
+            int days = ConfigSettings.LogFileCapturingDays;
+        }
+    }
+
     [Collection("AppData")]
     public class AccountAndSettingsTests : IDisposable
     {
@@ -55,5 +69,13 @@ namespace Print2Fax.Tests
             var saved = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             Assert.Equal(profile, saved.AppSettings.Settings["MAPIProfile"].Value);
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }
