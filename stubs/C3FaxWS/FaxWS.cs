@@ -28,14 +28,15 @@ namespace BlueRibbonIP.C3FaxWS.C3FaxWSProxy
         public const string Namespace = "urn:C3FaxWS";
 
         /// <summary>
-        /// The default address is the FaxWebServiceUrl application setting.
+        /// The default address: the FaxWebServiceUrl application setting, read once.
         /// </summary>
+        private static readonly string DefaultUrl = System.Configuration.ConfigurationManager.AppSettings["FaxWebServiceUrl"];
+
         public FaxWS()
         {
-            string url = System.Configuration.ConfigurationManager.AppSettings["FaxWebServiceUrl"];
-            if (url != null)
+            if (DefaultUrl != null)
             {
-                Url = url;
+                Url = DefaultUrl;
             }
         }
 

@@ -11,13 +11,15 @@ namespace Print2Fax.Tests
     {
         /// <summary>
         /// Under Mono, System.Web takes over the configuration system at the first SOAP call, and
-        /// appSettings read empty after it; the settings checked here are read before any test runs.
+        /// appSettings read empty after it; the settings the tests use are read before any test runs.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void ReadSettings()
         {
             string company = ConfigSettings.CompanyName;
             int days = ConfigSettings.LogFileCapturingDays;
+            string accountService = ConfigSettings.AccountManagementWebServiceUrl;
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(BlueRibbonIP.C3FaxWS.C3FaxWSProxy.FaxWS).TypeHandle);
         }
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -24,10 +23,9 @@ namespace Print2Fax.Tests
         public FaxServerFixture()
         {
             // The port is the one the services' settings in App.config name.
-            BaseUrl = new Uri(ConfigurationManager.AppSettings["AccountManagementWebServiceUrl"]).GetLeftPart(UriPartial.Authority) + "/";
+            BaseUrl = new Uri(ConfigSettings.AccountManagementWebServiceUrl).GetLeftPart(UriPartial.Authority) + "/";
             server = new FaxServer.Server(new Uri(BaseUrl).Port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.xml"), Outbox);
             server.Start();
-
         }
 
         /// <summary>
@@ -51,6 +49,7 @@ namespace Print2Fax.Tests
         }
     }
 
+    [Collection("AppData")]
     public class FaxServerTests : IClassFixture<FaxServerFixture>, IDisposable
     {
         private readonly FaxServerFixture server;
@@ -83,17 +82,51 @@ namespace Print2Fax.Tests
         }
 
         [Fact]
-        public void AFaxIsSentWithBothFilesKeptByteForByte()
+        public void EachRecipientsFaxIsAJobWithBothFilesKeptByteForByte()
         {
             string token = server.RequestToken("demo", "demo123");
-            var message = NewMessage(server.BaseUrl + "c3faxws", token, "15551234567");
+            var jobIds = new System.Collections.Generic.List<string>();
 
-            Assert.True(message.Send());
+            // As SendingFaxViewModel does: one message a recipient.
+            foreach (string faxNumber in new[] { "15551234567", "15557654321" })
+            {
+                var message = NewMessage(server.BaseUrl + "c3faxws", token, faxNumber);
+                Assert.True(message.Send());
 
-            string jobFolder = Path.Combine(server.Outbox, message.JobIdList.Single());
-            Assert.Contains("15551234567", File.ReadAllText(Path.Combine(jobFolder, "job.xml")));
-            Assert.Equal(File.ReadAllBytes(Path.Combine(documents, "page.tif")), File.ReadAllBytes(Path.Combine(jobFolder, "file1." + (int)FileType.TiffG3)));
-            Assert.Equal(File.ReadAllBytes(Path.Combine(documents, "letter.pdf")), File.ReadAllBytes(Path.Combine(jobFolder, "file2." + (int)FileType.Pdf)));
+                string jobFolder = Path.Combine(server.Outbox, message.JobIdList.Single());
+                Assert.Contains(faxNumber, File.ReadAllText(Path.Combine(jobFolder, "job.xml")));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(documents, "page.tif")), File.ReadAllBytes(Path.Combine(jobFolder, "file1." + (int)FileType.TiffG3)));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(documents, "letter.pdf")), File.ReadAllBytes(Path.Combine(jobFolder, "file2." + (int)FileType.Pdf)));
+                jobIds.Add(message.JobIdList.Single());
+            }
+
+            Assert.Equal(2, jobIds.Distinct().Count());
+        }
+
+        [Fact]
+        public void LoginFillsTheAccountDefaultsAndListsTheCoverPages()
+        {
+            GlobalData.AccessToken = server.RequestToken("demo", "demo123");
+
+            Assert.True(P2FDataAccessService.Login("demo", "demo123"));
+
+            Assert.Equal(1001, GlobalData.CustomerID);
+            var account = GlobalData.UserAccountDefault;
+            Assert.Equal(new[] { "Dana Moss", "Demo Ltd", "15550001000", "2", "Demo Cover" },
+                new[] { account.SenderName, account.SenderCompany, account.SenderFax, account.ServerDefaultCoverPageID, account.ServerDefaultCoverPageName });
+
+            Assert.Equal(new[] { "Demo Cover", "Standard" }, P2FDataAccessService.ListCoverPages().Select(c => c.CoverPageName));
+            Assert.Equal("Standard", account.UserAccountCoverPageName);
+            Assert.Equal(new[] { "Demo Cover" }, P2FDataAccessService.ListCoverPages(true).Select(c => c.CoverPageName));
+            Assert.Equal("Demo Cover", account.UserAccountCoverPageName);
+        }
+
+        [Fact]
+        public void WrongCredentialsFailTheLoginAndTheWebPreferences()
+        {
+            Assert.False(P2FDataAccessService.Login("demo", "wrong"));
+            Assert.Equal("Invalid user name or password", P2FDataAccessService.ValidateWebPreferences("demo", "wrong"));
+            Assert.Equal("success", P2FDataAccessService.ValidateWebPreferences("demo", "demo123"));
         }
 
         [Fact]
