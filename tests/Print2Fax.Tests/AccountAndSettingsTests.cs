@@ -19,6 +19,7 @@ namespace Print2Fax.Tests
             string company = ConfigSettings.CompanyName;
             int days = ConfigSettings.LogFileCapturingDays;
             string accountService = ConfigSettings.AccountManagementWebServiceUrl;
+            string tokenEndPoint = ConfigSettings.ROPCEndPoint;
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(BlueRibbonIP.C3FaxWS.C3FaxWSProxy.FaxWS).TypeHandle);
         }
     }

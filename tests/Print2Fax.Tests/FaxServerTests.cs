@@ -122,6 +122,23 @@ namespace Print2Fax.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ThePasswordGrantFillsGlobalDataAndAWrongPasswordIsInvalidCredentials()
+        {
+            var login = new Print2Fax.Service.GenericLoginService(new Prism.Events.EventAggregator(), null);
+
+            Assert.True(await login.AuthenticateAndGetAccessToken("demo", "demo123"));
+            Assert.Equal(new object[] { "demo", 1001, true }, new object[] { GlobalData.UserName, GlobalData.CustomerID, GlobalData.HasLogin });
+            Assert.True(GlobalData.AccessTokenExpiresAt > DateTimeOffset.Now.AddMinutes(59));
+
+            // The token is the one the fax service takes.
+            var message = NewMessage(server.BaseUrl + "c3faxws", GlobalData.AccessToken, "15551234567");
+            Assert.True(message.Send());
+
+            var error = await Assert.ThrowsAsync<P2FLoginException>(() => login.AuthenticateAndGetAccessToken("demo", "wrong"));
+            Assert.Equal((int)HttpStatusCode.BadRequest, error.ErrorCode);
+        }
+
+        [Fact]
         public void WrongCredentialsFailTheLoginAndTheWebPreferences()
         {
             Assert.False(P2FDataAccessService.Login("demo", "wrong"));

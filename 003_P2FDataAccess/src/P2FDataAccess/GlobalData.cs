@@ -38,10 +38,20 @@ namespace P2FDataAccess
         public static bool IsCheckReferenceId { get; set; }
         public static string EmailNotifications { get; set; }
         public static List<P2FModels.Contact> SendingFaxRecipients { get; set; } = new List<P2FModels.Contact>();
+        public static List<TIFModel> Documents { get; set; } = new List<TIFModel>();
+        public static List<AddressBook> AddressBooks { get; set; } = new List<AddressBook>();
 
         public static bool IsApplicationLoaded { get; set; }
         public static object MainWindowViewModel { get; set; }
         public static object AddAddressBookViewModel { get; set; }
+
+        /// <summary>
+        /// Reads the address books again, as after a login.
+        /// </summary>
+        public static void ReloadAddressBookLists()
+        {
+            AddressBooks = P2FDataAccessService.GetAddressBooks().AddressBooks ?? new List<AddressBook>();
+        }
 
         /// <summary>
         /// The folder of the saved account files, with a trailing separator.

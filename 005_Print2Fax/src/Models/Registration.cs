@@ -21,7 +21,7 @@ namespace Print2Fax.Models
         public OfficeDetails OfficeDetails { get; set; }
 
         [JsonProperty("print2FaxSettings")]
-        public Print2FaxSettings Print2FaxSettings { set; get; }
+        public PreferenceSettings Print2FaxSettings { set; get; }
 
         /// <summary>
         /// ApplicationDetails must already be non-null on both objects. Only its Name and Version

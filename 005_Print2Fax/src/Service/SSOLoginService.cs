@@ -199,6 +199,14 @@ namespace Print2Fax.Service
 
             }
         }
+        /// <summary>
+        /// SSO has no password to check; signing in again reuses the saved tokens.
+        /// </summary>
+        public Task<bool> ProcessLogin()
+        {
+            return ProcessAutoLogin();
+        }
+
         public bool LogOut()
         {
             log.InfoFormat("Logging out");

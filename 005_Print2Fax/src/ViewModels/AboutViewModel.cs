@@ -4,6 +4,7 @@ using Print2Fax.Models;
 using Print2Fax.Views;
 using Prism.Commands;
 using Prism.Mvvm;
+using P2FDataAccess;
 using System;
 using System.Diagnostics;
 using System.IO;

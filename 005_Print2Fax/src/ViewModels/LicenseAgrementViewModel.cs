@@ -2,6 +2,7 @@ using log4net;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
+using P2FDataAccess;
 using Print2Fax.Models;
 using P2FModels;
 using System;

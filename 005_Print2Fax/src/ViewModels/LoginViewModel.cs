@@ -4,7 +4,7 @@ namespace Print2Fax.ViewModels
     using System.Windows;
     using System.Windows.Forms;
     using log4net;
-    using ModelsLibrary.DataAccess.P2FModels;
+    using P2FDataAccess;
     using P2FChildWindow;
     using Prism.Commands;
     using Prism.Events;

@@ -2,6 +2,7 @@ namespace Print2Fax.ViewModels
 {
     using Prism.Events;
     using Prism.Mvvm;
+    using P2FDataAccess;
 
     /// <summary>
     /// Exposes splash text for the startup screen.

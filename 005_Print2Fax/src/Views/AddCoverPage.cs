@@ -1,0 +1,8 @@
+namespace Print2Fax.Views
+{
+    using P2FChildWindow;
+
+    public class AddCoverPage : ChildWindow
+    {
+    }
+}
