@@ -1,6 +1,7 @@
 // Stand-in for the Prism library: the MVVM base class, the delegate commands and the event
 // aggregator with the members Print2Fax calls. Small and working: properties raise
-// PropertyChanged, commands call their delegates, events reach their subscribers.
+// PropertyChanged, commands call their delegates (and can always run), events reach their
+// subscribers.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -33,35 +34,27 @@ namespace Prism.Commands
     public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> execute;
-        private readonly Func<T, bool> canExecute;
 
-        public DelegateCommand(Action<T> execute, Func<T, bool> canExecute = null)
+        public DelegateCommand(Action<T> execute)
         {
             this.execute = execute;
-            this.canExecute = canExecute;
         }
 
         public event EventHandler CanExecuteChanged;
 
-        public bool CanExecute(T parameter) => canExecute == null || canExecute(parameter);
-
         public void Execute(T parameter) => execute(parameter);
 
-        bool ICommand.CanExecute(object parameter) => CanExecute(parameter == null ? default(T) : (T)parameter);
+        bool ICommand.CanExecute(object parameter) => true;
 
         void ICommand.Execute(object parameter) => Execute(parameter == null ? default(T) : (T)parameter);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class DelegateCommand : DelegateCommand<object>
     {
-        public DelegateCommand(Action execute, Func<bool> canExecute = null)
-            : base(o => execute(), canExecute == null ? (Func<object, bool>)null : o => canExecute())
+        public DelegateCommand(Action execute)
+            : base(o => execute())
         {
         }
-
-        public void Execute() => Execute(null);
     }
 }
 

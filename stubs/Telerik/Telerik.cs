@@ -80,17 +80,14 @@ namespace Telerik.Windows.Controls
 
     public class RadImageEditor : Control
     {
-        public RadBitmap Image { get; set; }
     }
 
     public class GridViewColumn : FrameworkContentElement
     {
-        public object Header { get; set; }
     }
 
     public class GridViewDataColumn : GridViewColumn
     {
-        public System.Windows.Data.BindingBase DataMemberBinding { get; set; }
     }
 
     public class GridViewColumnCollection : ObservableCollection<GridViewColumn>
@@ -245,10 +242,6 @@ namespace Telerik.Windows.Media.Imaging
         }
 
         public BitmapSource Bitmap { get; }
-
-        public int Width => Bitmap.PixelWidth;
-
-        public int Height => Bitmap.PixelHeight;
     }
 }
 

@@ -43,12 +43,10 @@ namespace Print2Fax.ViewModels
         public BiPrnDrv BiPrnDrv { get; set; }
 
         /// <summary>
-        /// Tells the window that the signed-in user changed.
+        /// The main window binds nothing of the login, so there is nothing to refresh.
         /// </summary>
         public void NotifyLoginProperties()
         {
-            OnPropertyChanged(nameof(GlobalData.UserName));
-            OnPropertyChanged(nameof(GlobalData.HasLogin));
         }
 
         /// <summary>
