@@ -121,9 +121,10 @@ namespace Telerik.Windows.Controls
 
         public void SelectAll()
         {
+            var items = Items;
             SelectedItems.Clear();
-            foreach (object item in Items) SelectedItems.Add(item);
-            SelectCells(0, 0, Columns.Count, Items.Count);
+            foreach (object item in items) SelectedItems.Add(item);
+            SelectCells(0, 0, Columns.Count, items.Count);
         }
 
         protected void SelectCells(int column, int row, int columnCount, int rowCount)

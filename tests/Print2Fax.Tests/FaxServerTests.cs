@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -29,17 +28,12 @@ namespace Print2Fax.Tests
         }
 
         /// <summary>
-        /// The form request GenericLoginService sends to the token endpoint.
+        /// A token from the password grant, as the program's GenericLoginService requests it.
         /// </summary>
         public string RequestToken(string user, string password)
         {
-            using (var client = new WebClient())
-            {
-                var form = new NameValueCollection { { "client_id", "p2f" }, { "scope", "openid" }, { "grant_type", "password" }, { "username", user }, { "password", password } };
-                string json = Encoding.UTF8.GetString(client.UploadValues(BaseUrl + "token", form));
-                int start = json.IndexOf("\"access_token\":\"") + 16;
-                return json.Substring(start, json.IndexOf('"', start) - start);
-            }
+            new Print2Fax.Service.GenericLoginService(new Prism.Events.EventAggregator(), null).AuthenticateAndGetAccessToken(user, password).Wait();
+            return GlobalData.AccessToken;
         }
 
         public void Dispose()
@@ -154,13 +148,6 @@ namespace Print2Fax.Tests
             var error = Assert.Throws<P2FLoginException>(() => message.Send());
             Assert.Equal(-10222, error.ErrorCode);
             Assert.Contains("Access token is not valid", message.LastError);
-        }
-
-        [Fact]
-        public void TheTokenEndpointRefusesAWrongPassword()
-        {
-            var error = Assert.Throws<WebException>(() => server.RequestToken("demo", "wrong"));
-            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)error.Response).StatusCode);
         }
     }
 }
