@@ -9,7 +9,7 @@ namespace Print2Fax
     using Print2Fax.Views;
 
     /// <summary>
-    /// The start: the main window in the tray, then the login on load.
+    /// The start: the licence agreement on first run, the main window in the tray, then the login on load.
     /// </summary>
     public partial class App : Application
     {
@@ -23,12 +23,23 @@ namespace Print2Fax
             base.OnStartup(e);
             XmlConfigurator.Configure();
 
-            var viewModel = new MainWindowViewModel();
+            if (!ConfigSettings.AgreeLicenseAgreement)
+            {
+                new LicenseAgrement().ShowDialogWindow();
+            }
+
+            var loginService = new LoginService(EventAggregator);
+            var viewModel = new MainWindowViewModel(loginService);
             GlobalData.MainWindowViewModel = viewModel;
             MainWindow = new MainWindow { DataContext = viewModel };
             GlobalData.IsApplicationLoaded = true;
 
-            await new LoginService(EventAggregator).LoginOnLoad(viewModel);
+            if (Print2Fax.Properties.Settings.Default.AlwaysPromptForProfile)
+            {
+                new ChooseEmailProfile().Show();
+            }
+
+            await loginService.LoginOnLoad(viewModel);
         }
     }
 }

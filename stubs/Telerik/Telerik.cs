@@ -73,9 +73,22 @@ namespace Telerik.Windows.Controls
         }
     }
 
-    public class RadRichTextBox : Control
+    /// <summary>
+    /// Shows its document's text.
+    /// </summary>
+    public class RadRichTextBox : ContentControl
     {
-        public RadDocument Document { get; set; }
+        private RadDocument document;
+
+        public RadDocument Document
+        {
+            get { return document; }
+            set
+            {
+                document = value;
+                Content = new ScrollViewer { Content = new TextBlock { Text = value?.Text, TextWrapping = TextWrapping.Wrap } };
+            }
+        }
     }
 
     public class RadImageEditor : Control

@@ -87,6 +87,33 @@ namespace Print2Fax.Models
             }
         }
 
+        /// <summary>
+        /// Writes the preferences back to the stored settings and saves them.
+        /// </summary>
+        internal void Save(Settings settings)
+        {
+            settings.TransportType = TransportType;
+            settings.AlwaysIncludeCoverPage = AlwaysIncludeCoverPage;
+            settings.AlwaysPromptForProfile = AlwaysPromptForProfile;
+            settings.DisplaySendingDialog = DisplaySendingDialog;
+            settings.IncludeDeliveredImageWithNotificationEmail = IncludeDeliveredImageWithNotificationEmail;
+            settings.MAPIProfile = MAPIProfile;
+            settings.SenderCompany = SenderCompany;
+            settings.SenderFax = SenderFax;
+            settings.SenderName = SenderName;
+            settings.SenderPhone = SenderPhone;
+            settings.ServerSideCoverPageName = ServerSideCoverPageName;
+            settings.WebServiceNotifiationEmailAddress = WebServiceNotifiationEmailAddress;
+            settings.WebServicePassword = WebServicePassword;
+            settings.WebServiceUsername = WebServiceUsername;
+            settings.AskForNotificationEmailAddress = AskForNotificationEmailAddress;
+            settings.RequiresReferenceCode = RequiresReferenceCode;
+            settings.AutoClose = AutoClose;
+            settings.EnforceUniqueName = EnforceUniqueName;
+            settings.RememberCredentialsOnApplicationExit = RememberCredentialsOnApplicationExit;
+            settings.Save();
+        }
+
         #region Properties (20)
 
         /// <summary>

@@ -4,8 +4,10 @@ namespace Print2Fax.ViewModels
     using BiPrnDrvLib;
     using P2FDataAccess;
     using P2FModels;
+    using Prism.Commands;
     using Prism.Mvvm;
     using Print2Fax.Interface;
+    using Print2Fax.Service;
 
     /// <summary>
     /// The main window: the recipient being typed, the recipients and documents of the fax being
@@ -16,6 +18,27 @@ namespace Print2Fax.ViewModels
         private bool enableBusyIndicator;
         private string busyContent;
         private Contact contactRecipient = new Contact();
+
+        public MainWindowViewModel(LoginService loginService)
+        {
+            LoginService = loginService;
+            LogOutCommand = new DelegateCommand(async () => await LoginService.ProcessLogOut(this));
+        }
+
+        /// <summary>
+        /// The login the program started with; sign-out and later sign-ins go through it.
+        /// </summary>
+        public LoginService LoginService { get; }
+
+        public DelegateCommand LogOutCommand { get; }
+
+        /// <summary>
+        /// The signed-in user, or empty when nobody is signed in.
+        /// </summary>
+        public string UserName
+        {
+            get { return GlobalData.HasLogin ? GlobalData.UserName : string.Empty; }
+        }
 
         public bool EnableBusyIndicator
         {
@@ -43,10 +66,11 @@ namespace Print2Fax.ViewModels
         public BiPrnDrv BiPrnDrv { get; set; }
 
         /// <summary>
-        /// The main window binds nothing of the login, so there is nothing to refresh.
+        /// Shows the user who is signed in now.
         /// </summary>
         public void NotifyLoginProperties()
         {
+            OnPropertyChanged(nameof(UserName));
         }
 
         /// <summary>

@@ -16,6 +16,7 @@ namespace Print2Fax.Views
         public AddAddressBook()
         {
             InitializeComponent();
+            this.DataContext = GlobalData.AddAddressBookViewModel = new AddAddressBookViewModel();
         }
         private void AddAddressbookWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {

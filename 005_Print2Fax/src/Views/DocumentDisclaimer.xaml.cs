@@ -12,6 +12,9 @@ namespace Print2Fax.Views
         public DocumentDisclaimer()
         {
             this.InitializeComponent();
+            var viewModel = new ViewModels.DocumentDisclaimerViewModel();
+            this.DataContext = viewModel;
+            this.Loaded += (s, e) => viewModel.OnLoadWindowCommand.Execute(this.richTextBox);
         }
     }
 }

@@ -19,6 +19,7 @@ namespace Print2Fax.Views
         public EmailNotifications()
         {
             InitializeComponent();
+            this.DataContext = new ViewModels.EmailNotificationsViewModel();
         }
     }
 }

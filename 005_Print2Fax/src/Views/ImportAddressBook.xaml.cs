@@ -16,6 +16,7 @@ namespace Print2Fax.Views
         public ImportAddressBook()
         {
             InitializeComponent();
+            this.DataContext = new ViewModels.ImportAddressBookViewModel(App.EventAggregator);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Print2Fax.Views
         public Options()
         {
             this.InitializeComponent();
+            this.DataContext = new ViewModels.OptionsViewModel(App.EventAggregator);
         }
 
         #endregion Public Constructor

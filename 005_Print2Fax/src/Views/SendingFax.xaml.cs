@@ -15,6 +15,7 @@ namespace Print2Fax.Views
         public SendingFax()
         {
             this.InitializeComponent();
+            this.DataContext = new ViewModels.SendingFaxViewModel(App.EventAggregator);
         }
 
         #endregion Public Constructor

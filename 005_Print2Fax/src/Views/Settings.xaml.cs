@@ -15,6 +15,7 @@ namespace Print2Fax.Views
         public Settings()
         {
             this.InitializeComponent();
+            this.DataContext = new ViewModels.SettingsViewModel();
         }
 
         #endregion Public Constructor

@@ -15,6 +15,7 @@ namespace Print2Fax.Views
         public ValidateFaxNumber()
         {
             this.InitializeComponent();
+            this.DataContext = new ViewModels.ValidateFaxNumberViewModel(App.EventAggregator);
         }
 
         #endregion Public Constructor

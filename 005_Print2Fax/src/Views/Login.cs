@@ -1,8 +1,0 @@
-namespace Print2Fax.Views
-{
-    using P2FChildWindow;
-
-    public class Login : ChildWindow
-    {
-    }
-}

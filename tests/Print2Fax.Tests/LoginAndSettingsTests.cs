@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using P2FDataAccess;
+using Prism.Events;
+using Print2Fax.Models;
+using Print2Fax.Service;
+using Print2Fax.ViewModels;
+using Xunit;
+
+namespace Print2Fax.Tests
+{
+    [Collection("AppData")]
+    public class LoginAndSettingsTests : IClassFixture<FaxServerFixture>, IDisposable
+    {
+        private readonly string appData = Path.Combine(Path.GetTempPath(), "p2f-appdata-" + Guid.NewGuid().ToString("N"));
+
+        public LoginAndSettingsTests(FaxServerFixture server)
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(appData)) Directory.Delete(appData, true);
+        }
+
+        private static void Restart()
+        {
+            GlobalData.HasLogin = false;
+            GlobalData.UserName = GlobalData.Password = GlobalData.AccessToken = string.Empty;
+            GlobalData.CustomerID = 0;
+            GlobalData.AccessTokenExpiresAt = default(DateTimeOffset);
+        }
+
+        [Fact]
+        public async Task ARememberedSignInIsRestoredAtTheNextStart()
+        {
+            GlobalData.IsSSOLogin = false;
+            var loginService = new LoginService(new EventAggregator());
+            var mainWindow = new MainWindowViewModel(loginService);
+
+            Assert.True(await loginService.ProcessLogin("demo", "demo123", true, mainWindow));
+            Assert.Equal("demo", mainWindow.UserName);
+            Assert.True(File.Exists(GlobalData.GetAccountFilePath("demo")));
+
+            Restart();
+            var nextStart = new LoginService(new EventAggregator());
+            await nextStart.CheckExistingLogin();
+            Assert.Equal(new object[] { true, "demo", 1001, "demo123" }, new object[] { GlobalData.HasLogin, GlobalData.UserName, GlobalData.CustomerID, GlobalData.Password });
+        }
+
+        [Fact]
+        public void AChangedSenderNameIsSavedAndReadBackAfterARestart()
+        {
+            string name = "Sender " + Guid.NewGuid().ToString("N");
+            var settings = new SettingsViewModel();
+            settings.Preferences.SenderName = name;
+
+            settings.Save();
+            var stored = (System.Configuration.ApplicationSettingsBase)typeof(SettingsViewModel).Assembly
+                .GetType("Print2Fax.Properties.Settings").GetProperty("Default").GetValue(null);
+            stored.Reload();
+
+            Assert.Equal(name, new SettingsViewModel().Preferences.SenderName);
+        }
+    }
+}
