@@ -9,7 +9,8 @@ namespace Print2Fax
     using Print2Fax.Views;
 
     /// <summary>
-    /// The start: the licence agreement on first run, the main window in the tray, then the login on load.
+    /// The start: the licence agreement on first run, the main window in the tray with the print
+    /// capture, then the login on load.
     /// </summary>
     public partial class App : Application
     {
@@ -33,6 +34,7 @@ namespace Print2Fax
             GlobalData.MainWindowViewModel = viewModel;
             MainWindow = new MainWindow { DataContext = viewModel };
             GlobalData.IsApplicationLoaded = true;
+            viewModel.StartCapture(ConfigSettings.SpoolFolder);
 
             if (Print2Fax.Properties.Settings.Default.AlwaysPromptForProfile)
             {

@@ -10,6 +10,8 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -91,16 +93,32 @@ namespace Telerik.Windows.Controls
         }
     }
 
-    public class RadImageEditor : Control
+    /// <summary>
+    /// Shows its image.
+    /// </summary>
+    public class RadImageEditor : ContentControl
     {
+        public static readonly DependencyProperty ImageProperty =
+            DependencyProperty.Register("Image", typeof(RadBitmap), typeof(RadImageEditor),
+                new PropertyMetadata(null, (d, e) => ((RadImageEditor)d).Content = new Image { Source = (e.NewValue as RadBitmap)?.Bitmap }));
+
+        public RadBitmap Image
+        {
+            get { return (RadBitmap)GetValue(ImageProperty); }
+            set { SetValue(ImageProperty, value); }
+        }
     }
 
     public class GridViewColumn : FrameworkContentElement
     {
+        public object Header { get; set; }
+
+        public DataTemplate CellTemplate { get; set; }
     }
 
     public class GridViewDataColumn : GridViewColumn
     {
+        public BindingBase DataMemberBinding { get; set; }
     }
 
     public class GridViewColumnCollection : ObservableCollection<GridViewColumn>
@@ -108,11 +126,43 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>
-    /// The grid: rows are the items of ItemsSource; selection is kept as cells.
+    /// The grid: rows are the items of ItemsSource, shown in a WPF DataGrid with the columns
+    /// given; selection is kept as cells.
     /// </summary>
     [ContentProperty("Columns")]
-    public class GridViewDataControl : Control
+    public class GridViewDataControl : ContentControl
     {
+        public static readonly DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register("SelectedItem", typeof(object), typeof(GridViewDataControl),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public GridViewDataControl()
+        {
+            Loaded += (sender, e) => Content = Content ?? BuildGrid();
+        }
+
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        private DataGrid BuildGrid()
+        {
+            var grid = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false };
+            grid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ItemsSource)) { Source = this });
+            grid.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(SelectedItem)) { Source = this, Mode = BindingMode.TwoWay });
+            foreach (GridViewColumn column in Columns)
+            {
+                var dataColumn = column as GridViewDataColumn;
+                grid.Columns.Add(dataColumn?.DataMemberBinding != null
+                    ? new DataGridTextColumn { Header = column.Header, Binding = dataColumn.DataMemberBinding }
+                    : (DataGridColumn)new DataGridTemplateColumn { Header = column.Header, CellTemplate = column.CellTemplate });
+            }
+
+            return grid;
+        }
+
         public static readonly DependencyProperty ItemsSourceProperty =
             DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(GridViewDataControl));
 

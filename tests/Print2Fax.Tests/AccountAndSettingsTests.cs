@@ -20,6 +20,7 @@ namespace Print2Fax.Tests
             int days = ConfigSettings.LogFileCapturingDays;
             string accountService = ConfigSettings.AccountManagementWebServiceUrl;
             string tokenEndPoint = ConfigSettings.ROPCEndPoint;
+            string faxService = ConfigSettings.FaxWebServiceUrl;
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(BlueRibbonIP.C3FaxWS.C3FaxWSProxy.FaxWS).TypeHandle);
         }
     }

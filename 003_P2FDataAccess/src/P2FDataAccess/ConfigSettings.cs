@@ -190,6 +190,7 @@ namespace P2FDataAccess
         public static string ROPCEndPoint { get { return Read("ROPCEndPoint", ""); } }
         public static string TokenBaseAddress { get { return Read("TokenBaseAddress", ""); } }
         public static int AccessTokenThreshold { get { return ReadInt32("AccessTokenThreshold", 300); } }
+        public static string SpoolFolder { get { return Read("SpoolFolder", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Print2Fax", "Spool")); } }
 
         public static bool AgreeLicenseAgreement { get { return ReadBoolean("AgreeLicenseAgreement", false); } set { Write("AgreeLicenseAgreement", value.ToString()); } }
         public static bool EnableRequiresLogin { get { return ReadBoolean("EnableRequiresLogin", true); } set { Write("EnableRequiresLogin", value.ToString()); } }

@@ -5,6 +5,8 @@ namespace Print2Fax.Models
     /// </summary>
     public class ValidateFaxNumberModel
     {
+        public string FaxNumber { get; set; }
+
         public bool AddOneToNumber { get; set; }
     }
 }

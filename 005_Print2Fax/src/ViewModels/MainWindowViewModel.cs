@@ -1,13 +1,20 @@
 namespace Print2Fax.ViewModels
 {
+    using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Windows;
     using BiPrnDrvLib;
+    using P2FChildWindow;
     using P2FDataAccess;
     using P2FModels;
     using Prism.Commands;
     using Prism.Mvvm;
     using Print2Fax.Interface;
+    using Print2Fax.Models;
     using Print2Fax.Service;
+    using Print2Fax.Views;
+    using Settings = Print2Fax.Properties.Settings;
 
     /// <summary>
     /// The main window: the recipient being typed, the recipients and documents of the fax being
@@ -23,6 +30,32 @@ namespace Print2Fax.ViewModels
         {
             LoginService = loginService;
             LogOutCommand = new DelegateCommand(async () => await LoginService.ProcessLogOut(this));
+            AddRecipientCommand = new DelegateCommand(AddRecipient);
+            EditRecipientCommand = new DelegateCommand<Contact>(EditRecipient);
+            DeleteRecipientCommand = new DelegateCommand<Contact>(recipient => Recipients.Remove(recipient));
+            OptionsCommand = new DelegateCommand(() => new Options { Owner = Application.Current.MainWindow }.ShowDialogWindow());
+            ManageDocumentsCommand = new DelegateCommand(ManageDocuments);
+            SendCommand = new DelegateCommand(Send);
+        }
+
+        public DelegateCommand AddRecipientCommand { get; }
+
+        public DelegateCommand<Contact> EditRecipientCommand { get; }
+
+        public DelegateCommand<Contact> DeleteRecipientCommand { get; }
+
+        public DelegateCommand OptionsCommand { get; }
+
+        public DelegateCommand ManageDocumentsCommand { get; }
+
+        public DelegateCommand SendCommand { get; }
+
+        /// <summary>
+        /// The page shown in the main window: the first captured one.
+        /// </summary>
+        public TIFModel CurrentDocument
+        {
+            get { return GlobalData.Documents.FirstOrDefault(); }
         }
 
         /// <summary>
@@ -83,7 +116,199 @@ namespace Print2Fax.ViewModels
             if (clearDocuments)
             {
                 DocumentService.DeleteOldTIF();
+                OnPropertyChanged(nameof(CurrentDocument));
             }
+        }
+
+        /// <summary>
+        /// Starts the printer capture on the spool folder; each job is read into the fax being prepared.
+        /// </summary>
+        public void StartCapture(string spoolFolder)
+        {
+            BiPrnDrv = new BiPrnDrv(spoolFolder);
+            BiPrnDrv.JobCaptured += (pages, grpFile) => Application.Current.Dispatcher.Invoke(() => ReadPrintJob(pages, grpFile));
+        }
+
+        private void ReadPrintJob(string[] pages, string grpFile)
+        {
+            var processing = new ProcessingDocuments();
+            processing.Show();
+            AddPrintJob(pages, grpFile);
+            processing.Close();
+            ((MainWindow)Application.Current.MainWindow).OpenPrint2Fax();
+        }
+
+        /// <summary>
+        /// Adds a print job's pages to the documents and the recipients its .grp file names.
+        /// </summary>
+        public void AddPrintJob(IEnumerable<string> pages, string grpFile)
+        {
+            foreach (string page in pages)
+            {
+                GlobalData.Documents.Add(new TIFModel { TIFPath = page });
+            }
+
+            var recipient = new ParseRecipient();
+            for (int i = 1; grpFile != null && recipient.ParseRecipientFile(grpFile, i); i++)
+            {
+                Recipients.Add(new Contact { Name = recipient.RecipientName, Company = recipient.Company, Faxnumber = recipient.FaxNumber });
+            }
+
+            OnPropertyChanged(nameof(CurrentDocument));
+        }
+
+        private void AddRecipient()
+        {
+            Recipients.Add(ContactRecipient);
+            ContactRecipient = new Contact();
+        }
+
+        /// <summary>
+        /// Puts the row back in the recipient fields to be changed and added again.
+        /// </summary>
+        private void EditRecipient(Contact recipient)
+        {
+            Recipients.Remove(recipient);
+            ContactRecipient = recipient;
+        }
+
+        private void ManageDocuments()
+        {
+            new ManageDocument { Owner = Application.Current.MainWindow }.ShowDialogWindow();
+            OnPropertyChanged(nameof(CurrentDocument));
+        }
+
+        /// <summary>
+        /// What keeps the fax from being sent, or null.
+        /// </summary>
+        public string CheckRecipients()
+        {
+            if (Recipients.Count == 0)
+            {
+                return "Please add a recipient";
+            }
+
+            Contact missing = Recipients.FirstOrDefault(r => string.IsNullOrWhiteSpace(r.Faxnumber));
+            return missing == null ? null : "Please enter the fax number of " + missing.Name;
+        }
+
+        /// <summary>
+        /// Ten digits not starting with 1: the number lacks the country code.
+        /// </summary>
+        public static bool LacksCountryCode(string faxNumber)
+        {
+            return faxNumber.Length == 10 && !faxNumber.StartsWith("1");
+        }
+
+        private async void Send()
+        {
+            string problem = CheckRecipients();
+            if (problem != null)
+            {
+                Messages.ShowWarningMessage(problem, false);
+                return;
+            }
+
+            if (!GlobalData.HasLogin && !await LoginService.InitiateLogin(this, ConfigSettings.RememberCredentialsOnApplicationExit))
+            {
+                return;
+            }
+
+            foreach (Contact recipient in Recipients.Where(r => LacksCountryCode(r.Faxnumber)))
+            {
+                var model = new ValidateFaxNumberModel { FaxNumber = recipient.Faxnumber };
+                var validate = new ValidateFaxNumber { Owner = Application.Current.MainWindow };
+                App.EventAggregator.GetEvent<FaxValidationEvent>().Publish(model);
+                validate.ShowDialogWindow();
+                if (model.AddOneToNumber)
+                {
+                    recipient.Faxnumber = "1" + recipient.Faxnumber;
+                }
+            }
+
+            string ask = Settings.Default.AskForNotificationEmailAddress;
+            if (ask == EmailNotification.Ask.ToString() || ask == EmailNotification.Required.ToString())
+            {
+                new EmailNotifications { Owner = Application.Current.MainWindow }.ShowDialogWindow();
+            }
+            else
+            {
+                GlobalData.EmailNotifications = Settings.Default.WebServiceNotifiationEmailAddress;
+            }
+
+            List<IMessage> messages = BuildMessages();
+            var sending = new SendingFax();
+            App.EventAggregator.GetEvent<SendingFaxEvent>().Publish(messages);
+            if (ConfigSettings.DisplaySendDialog)
+            {
+                sending.Show();
+            }
+            else
+            {
+                ((SendingFaxViewModel)sending.DataContext).OnLoadWindowCommand.Execute(sending);
+            }
+
+            // The sending window deletes the pages once they are sent.
+            ClearControls(false);
+            GlobalData.Documents.Clear();
+            OnPropertyChanged(nameof(CurrentDocument));
+        }
+
+        /// <summary>
+        /// One message a recipient, with the captured pages, the sender, cover page, options and
+        /// notification address; the recipients' sending status starts in SendingFaxRecipients.
+        /// </summary>
+        public List<IMessage> BuildMessages()
+        {
+            string coverName = GlobalData.ListCoverPages.Any(c => c.CoverPageName == ConfigSettings.ServerSideCoverPageName)
+                ? ConfigSettings.ServerSideCoverPageName
+                : GlobalData.DefaultUserCoverPage?.CoverPageName;
+            OptionsModel options = GlobalData.OptionsModel;
+            var messages = new List<IMessage>();
+            GlobalData.SendingFaxRecipients.Clear();
+            foreach (Contact recipient in Recipients)
+            {
+                var message = new WebServiceMessage
+                {
+                    ServiceLocation = ConfigSettings.FaxWebServiceUrl,
+                    AccessToken = GlobalData.AccessToken,
+                    Header = GlobalData.CustomerID.ToString(),
+                    ServiceUserName = GlobalData.UserName,
+                    ServicePassword = GlobalData.Password,
+                    SenderName = GlobalData.UserAccountDefault.SenderName,
+                    SenderCompany = GlobalData.UserAccountDefault.SenderCompany,
+                    SenderFax = GlobalData.UserAccountDefault.SenderFax,
+                    SenderPhone = GlobalData.UserAccountDefault.SenderPhone,
+                    RecipientName = recipient.Name,
+                    RecipientCompany = recipient.Company,
+                    FaxNumber = recipient.Faxnumber,
+                    CoverName = coverName,
+                    ReferenceId = options.ReferenceId,
+                    EmailNotificationAddress = GlobalData.EmailNotifications,
+                    IncludeDeliveredImage = Settings.Default.IncludeDeliveredImageWithNotificationEmail
+                };
+                if (options.DelaySendEnabled)
+                {
+                    message.JobScheduleStartType = JobScheduleStartType.Scheduled;
+                    message.JobScheduleStartDate = options.ScheduledDateTime.ToString("o");
+                }
+
+                foreach (TIFModel document in GlobalData.Documents)
+                {
+                    message.FileList.Add(document.TIFPath);
+                }
+
+                messages.Add(message);
+                GlobalData.SendingFaxRecipients.Add(new Contact
+                {
+                    Name = recipient.Name,
+                    Faxnumber = recipient.Faxnumber,
+                    Status = ContactStatus.InProgress.ToString(),
+                    Scheduledon = options.DelaySendEnabled ? options.ScheduledDateTime : System.DateTime.Now
+                });
+            }
+
+            return messages;
         }
 
         /// <summary>

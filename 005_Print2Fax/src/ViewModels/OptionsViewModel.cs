@@ -108,10 +108,7 @@ namespace Print2Fax.ViewModels
         public bool EnableDelaySendOption
         {
             get { return enableDelaySendOption; }
-            // The change notification is raised under "IsEnableDelaySendOption", not this
-            // property's own name, so a binding to EnableDelaySendOption is not notified by this
-            // setter.
-            set { SetProperty(ref enableDelaySendOption, value, "IsEnableDelaySendOption"); }
+            set { SetProperty(ref enableDelaySendOption, value); }
         }
 
         public DateTime ScheduledDate

@@ -245,7 +245,7 @@ namespace Print2Fax.Views
         /// <summary>
         /// Call the corresponding function to open the print2fax application.
         /// </summary>
-        private void OpenPrint2Fax()
+        internal void OpenPrint2Fax()
         {
             // Bring the window to the top
             try

@@ -15,7 +15,9 @@ namespace Print2Fax.Views
         public Options()
         {
             this.InitializeComponent();
-            this.DataContext = new ViewModels.OptionsViewModel(App.EventAggregator);
+            var viewModel = new ViewModels.OptionsViewModel(App.EventAggregator);
+            this.DataContext = viewModel;
+            this.Loaded += (s, e) => viewModel.OnLoadWindowCommand.Execute(null);
         }
 
         #endregion Public Constructor

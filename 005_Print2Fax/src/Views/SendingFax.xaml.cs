@@ -15,7 +15,15 @@ namespace Print2Fax.Views
         public SendingFax()
         {
             this.InitializeComponent();
-            this.DataContext = new ViewModels.SendingFaxViewModel(App.EventAggregator);
+            var viewModel = new ViewModels.SendingFaxViewModel(App.EventAggregator);
+            this.DataContext = viewModel;
+            this.Loaded += (s, e) => viewModel.OnLoadWindowCommand.Execute(this);
+        }
+
+        private void Copy_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var row = new Telerik.Windows.Controls.GridView.GridViewRow { Item = statusGrid.SelectedItem, GridViewDataControl = statusGrid };
+            ((ViewModels.SendingFaxViewModel)this.DataContext).CopyCommand.Execute(row);
         }
 
         #endregion Public Constructor
