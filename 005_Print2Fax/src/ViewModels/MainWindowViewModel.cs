@@ -2,6 +2,7 @@ namespace Print2Fax.ViewModels
 {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Data;
     using System.Linq;
     using System.Windows;
     using BiPrnDrvLib;
@@ -36,7 +37,45 @@ namespace Print2Fax.ViewModels
             OptionsCommand = new DelegateCommand(() => new Options { Owner = Application.Current.MainWindow }.ShowDialogWindow());
             ManageDocumentsCommand = new DelegateCommand(ManageDocuments);
             SendCommand = new DelegateCommand(Send);
+            AddBookContactCommand = new DelegateCommand(AddBookContact);
+            NewAddressBookCommand = new DelegateCommand(() => OpenAddressBook(null));
+            EditAddressBookCommand = new DelegateCommand(() => OpenAddressBook(SelectedAddressBook));
         }
+
+        public DelegateCommand AddBookContactCommand { get; }
+
+        public DelegateCommand NewAddressBookCommand { get; }
+
+        public DelegateCommand EditAddressBookCommand { get; }
+
+        public List<AddressBook> AddressBooks
+        {
+            get { return GlobalData.AddressBooks; }
+        }
+
+        /// <summary>
+        /// The address book whose contacts are offered as recipients.
+        /// </summary>
+        public AddressBook SelectedAddressBook
+        {
+            get { return selectedAddressBook; }
+            set
+            {
+                SetProperty(ref selectedAddressBook, value);
+                BookContacts = value == null ? null : P2FDataAccessService.PopulateAddressBookContacts(AddAddressBookViewModel.StoredName(value));
+            }
+        }
+
+        public DataTable BookContacts
+        {
+            get { return bookContacts; }
+            set { SetProperty(ref bookContacts, value); }
+        }
+
+        public DataRowView SelectedBookContact { get; set; }
+
+        private AddressBook selectedAddressBook;
+        private DataTable bookContacts;
 
         public DelegateCommand AddRecipientCommand { get; }
 
@@ -104,6 +143,39 @@ namespace Print2Fax.ViewModels
         public void NotifyLoginProperties()
         {
             OnPropertyChanged(nameof(UserName));
+            ReloadAddressBooks();
+        }
+
+        /// <summary>
+        /// Reads the address books again and chooses the default one.
+        /// </summary>
+        public void ReloadAddressBooks()
+        {
+            GlobalData.ReloadAddressBookLists();
+            OnPropertyChanged(nameof(AddressBooks));
+            SelectedAddressBook = AddressBooks.FirstOrDefault(b => b.IsDefault) ?? AddressBooks.FirstOrDefault();
+        }
+
+        private void OpenAddressBook(AddressBook book)
+        {
+            new AddAddressBook(book) { Owner = Application.Current.MainWindow }.ShowDialogWindow();
+            ReloadAddressBooks();
+        }
+
+        /// <summary>
+        /// Adds the chosen contact of the address book to the recipients.
+        /// </summary>
+        public void AddBookContact()
+        {
+            if (SelectedBookContact != null)
+            {
+                Recipients.Add(new Contact
+                {
+                    Name = SelectedBookContact["Name"].ToString(),
+                    Company = SelectedBookContact["Company"].ToString(),
+                    Faxnumber = SelectedBookContact["Fax Number"].ToString()
+                });
+            }
         }
 
         /// <summary>

@@ -13,10 +13,14 @@ namespace Print2Fax.Views
     /// </summary>
     public partial class AddAddressBook
     {
-        public AddAddressBook()
+        /// <summary>
+        /// A new address book, or the given one to edit.
+        /// </summary>
+        public AddAddressBook(P2FModels.AddressBook book = null)
         {
             InitializeComponent();
-            this.DataContext = GlobalData.AddAddressBookViewModel = new AddAddressBookViewModel();
+            var viewModel = new AddAddressBookViewModel(App.EventAggregator, book) { CloseWindow = Close };
+            this.DataContext = GlobalData.AddAddressBookViewModel = viewModel;
         }
         private void AddAddressbookWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
