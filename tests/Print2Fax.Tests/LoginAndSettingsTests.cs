@@ -34,7 +34,7 @@ namespace Print2Fax.Tests
         }
 
         [Fact]
-        public async Task ARememberedSignInIsRestoredAtTheNextStart()
+        public async Task ARememberedSignInIsRestoredAtTheNextStartUntilSignOut()
         {
             GlobalData.IsSSOLogin = false;
             var loginService = new LoginService(new EventAggregator());
@@ -48,6 +48,12 @@ namespace Print2Fax.Tests
             var nextStart = new LoginService(new EventAggregator());
             await nextStart.CheckExistingLogin();
             Assert.Equal(new object[] { true, "demo", 1001, "demo123" }, new object[] { GlobalData.HasLogin, GlobalData.UserName, GlobalData.CustomerID, GlobalData.Password });
+
+            // Sign-out (LoginService.ProcessLogOut, which needs WPF) first saves the account unremembered.
+            P2FDataAccessService.SaveCredentials(false);
+            Restart();
+            await new LoginService(new EventAggregator()).CheckExistingLogin();
+            Assert.False(GlobalData.HasLogin);
         }
 
         [Fact]

@@ -19,13 +19,15 @@ namespace Print2Fax.ViewModels
 
     /// <summary>
     /// The main window: the recipient being typed, the recipients and documents of the fax being
-    /// prepared, and the login's busy state.
+    /// prepared and its sending, the address books to pick recipients from, and the login.
     /// </summary>
     public class MainWindowViewModel : BindableBase, ILoginViewModel
     {
         private bool enableBusyIndicator;
         private string busyContent;
         private Contact contactRecipient = new Contact();
+        private AddressBook selectedAddressBook;
+        private DataTable bookContacts;
 
         public MainWindowViewModel(LoginService loginService)
         {
@@ -73,9 +75,6 @@ namespace Print2Fax.ViewModels
         }
 
         public DataRowView SelectedBookContact { get; set; }
-
-        private AddressBook selectedAddressBook;
-        private DataTable bookContacts;
 
         public DelegateCommand AddRecipientCommand { get; }
 
@@ -305,7 +304,7 @@ namespace Print2Fax.ViewModels
             }
             else
             {
-                GlobalData.EmailNotifications = Settings.Default.WebServiceNotifiationEmailAddress;
+                GlobalData.EmailNotifications = ask == EmailNotification.Yes.ToString() ? Settings.Default.WebServiceNotifiationEmailAddress : string.Empty;
             }
 
             List<IMessage> messages = BuildMessages();
