@@ -151,14 +151,25 @@ namespace Print2Fax.ViewModels
         public void ReloadAddressBooks()
         {
             GlobalData.ReloadAddressBookLists();
+            ShowAddressBooks();
+        }
+
+        /// <summary>
+        /// Shows the address books GlobalData holds and chooses the default one.
+        /// </summary>
+        private void ShowAddressBooks()
+        {
             OnPropertyChanged(nameof(AddressBooks));
             SelectedAddressBook = AddressBooks.FirstOrDefault(b => b.IsDefault) ?? AddressBooks.FirstOrDefault();
         }
 
+        /// <summary>
+        /// Opens the address-book window; its Save reloads the lists itself.
+        /// </summary>
         private void OpenAddressBook(AddressBook book)
         {
             new AddAddressBook(book) { Owner = Application.Current.MainWindow }.ShowDialogWindow();
-            ReloadAddressBooks();
+            ShowAddressBooks();
         }
 
         /// <summary>
