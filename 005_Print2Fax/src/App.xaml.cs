@@ -1,6 +1,7 @@
 namespace Print2Fax
 {
     using System.Windows;
+    using System.Windows.Interop;
     using log4net.Config;
     using P2FDataAccess;
     using Prism.Events;
@@ -33,12 +34,16 @@ namespace Print2Fax
             var viewModel = new MainWindowViewModel(loginService);
             GlobalData.MainWindowViewModel = viewModel;
             MainWindow = new MainWindow { DataContext = viewModel };
+
+            // The login and the messages take the hidden main window as their owner, which WPF
+            // allows only once the window has a handle.
+            new WindowInteropHelper(MainWindow).EnsureHandle();
             GlobalData.IsApplicationLoaded = true;
             viewModel.StartCapture(ConfigSettings.SpoolFolder);
 
             if (Print2Fax.Properties.Settings.Default.AlwaysPromptForProfile)
             {
-                new ChooseEmailProfile().Show();
+                new ChooseEmailProfile().ShowDialogWindow();
             }
 
             await loginService.LoginOnLoad(viewModel);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using P2FDataAccess;
+using P2FModels;
 using Prism.Events;
 using Print2Fax.Models;
 using Print2Fax.Service;
@@ -69,6 +70,23 @@ namespace Print2Fax.Tests
             stored.Reload();
 
             Assert.Equal(name, new SettingsViewModel().Preferences.SenderName);
+        }
+
+        [Fact]
+        public void ChoosingDisableShowsTheClearedNotificationAddressBeforeSave()
+        {
+            var settings = new SettingsViewModel();
+            settings.Preferences.AskForNotificationEmailAddress = EmailNotification.None.ToString();
+            settings.Preferences.WebServiceNotifiationEmailAddress = "ann@example.com";
+            string shownAddress = null;
+            settings.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(SettingsViewModel.Preferences)) shownAddress = settings.Preferences.WebServiceNotifiationEmailAddress;
+            };
+
+            settings.AskForNotificationEmailAddress = EmailNotification.Disable.ToString();
+
+            Assert.Equal(string.Empty, shownAddress);
         }
     }
 }

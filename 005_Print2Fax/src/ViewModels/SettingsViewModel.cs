@@ -18,6 +18,10 @@ namespace Print2Fax.ViewModels
         public SettingsViewModel()
         {
             Preferences = new PreferenceSettings(Properties.Settings.Default);
+
+            // The window binds through Preferences, so each change, such as the addresses that
+            // OnceOnly and Disable clear, is shown at once.
+            Preferences.ValueChanged += (sender, e) => OnPropertyChanged(nameof(Preferences));
         }
 
         public PreferenceSettings Preferences { get; }
