@@ -199,10 +199,10 @@ namespace JalvaTra.UserControls
             var _this = (UpDownTextBox)d;
             if (_this.InputType == InputType.Numeric && e.NewValue != null && e.NewValue.ToString() != string.Empty)
             {
-                var val = Convert.ToInt32(e.NewValue);
-                // Typed and stepped values are both checked here. With ResetOnMaximum, Maximum
-                // itself wraps: Minimum 0, Maximum 60 turns 60 into "00".
-                if (val > _this.Maximum || val < _this.Minimum ||
+                // Typed and stepped values are both checked here; text that is not a number in
+                // range counts as out of range. With ResetOnMaximum, Maximum itself wraps:
+                // Minimum 0, Maximum 60 turns 60 into "00".
+                if (!int.TryParse(e.NewValue.ToString(), out int val) || val > _this.Maximum || val < _this.Minimum ||
                     (_this.ResetOnMaximum && val == _this.Maximum))
                 {
                     // D2 pads to at least two digits, so 5 becomes "05"; longer numbers such as
@@ -216,8 +216,8 @@ namespace JalvaTra.UserControls
         {
             if (InputType == InputType.Numeric)
             {
-                // An empty Value counts as 0 before stepping.
-                var currentValue = string.IsNullOrEmpty(Value) ? 0 : Convert.ToInt32(Value);
+                // An empty Value, or one that is not a number, counts as 0 before stepping.
+                var currentValue = int.TryParse(Value, out int parsed) ? parsed : 0;
                 if (SmallChange > 1)
                 {
                     Value = DecreaseCurrentValueBasedOnSmallChange(currentValue).ToString("D2");
@@ -225,8 +225,9 @@ namespace JalvaTra.UserControls
                 else
                 {
                     // Stepping below Minimum wraps to Maximum: Minimum 0, Maximum 23 turns 0 into
-                    // "23".
-                    Value = (currentValue - 1 < Minimum ? Maximum : currentValue - 1).ToString("D2");
+                    // "23". With ResetOnMaximum, Maximum itself resets, so it wraps to the one
+                    // below: Minimum 0, Maximum 60 turns 0 into "59".
+                    Value = (currentValue - 1 < Minimum ? (ResetOnMaximum ? Maximum - 1 : Maximum) : currentValue - 1).ToString("D2");
                 }
                 return;
             }
@@ -246,7 +247,7 @@ namespace JalvaTra.UserControls
         {
             if (InputType == InputType.Numeric)
             {
-                var currentValue = string.IsNullOrEmpty(Value) ? 0 : Convert.ToInt32(Value);
+                var currentValue = int.TryParse(Value, out int parsed) ? parsed : 0;
                 if (SmallChange > 1)
                 {
                     // Moves up to the next multiple of SmallChange above the current value: with

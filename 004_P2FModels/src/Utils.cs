@@ -18,7 +18,7 @@ namespace P2FModels
     {
         static readonly byte[] salt = { (byte)'S', (byte)'A', (byte)'L', (byte)'T', (byte)'_', (byte)'P', (byte)'L', (byte)'A', (byte)'C', (byte)'E', (byte)'H' };
         private const string hash = "HASH_PLACEHOLDER";
-        private static Regex emailAddressRegex = new Regex("[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?", RegexOptions.Compiled);
+        private static Regex emailAddressRegex = new Regex("^[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         private static readonly ILog log = LogManager.GetLogger(typeof(Utils));
 
         /// <summary>
@@ -64,7 +64,8 @@ namespace P2FModels
                 RegistryKey registry = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Lsa\FipsAlgorithmPolicy");
                 if (registry != null)
                 {
-                    return ((int)registry.GetValue("Enabled", 0) == 1);
+                    using (registry)
+                        return ((int)registry.GetValue("Enabled", 0) == 1);
                 }
                 else
                 {
@@ -75,7 +76,8 @@ namespace P2FModels
                     }
                     else
                     {
-                        return ((int)registry.GetValue("FIPSAlgorithmPolicy", 0) == 1);
+                        using (registry)
+                            return ((int)registry.GetValue("FIPSAlgorithmPolicy", 0) == 1);
                     }
                 }
             }

@@ -17,6 +17,7 @@ namespace Microsoft.Exchange.WebServices.Data
     public enum OffsetBasePoint { Beginning, End }
     public enum ResolveNameSearchLocation { DirectoryOnly, DirectoryThenContacts, ContactsOnly, ContactsThenDirectory }
     public enum PhoneNumberKey { BusinessFax, BusinessPhone, MobilePhone }
+    public enum EmailAddressKey { EmailAddress1, EmailAddress2, EmailAddress3 }
     public enum ConflictResolutionMode { NeverOverwrite, AutoResolve, AlwaysOverwrite }
     public enum DeleteMode { HardDelete, SoftDelete, MoveToDeletedItems }
     public enum LogicalOperator { And, Or }
@@ -243,8 +244,12 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class EmailAddressDictionary
     {
-        internal string EmailAddress1 { get; set; }
-        public override string ToString() { return EmailAddress1 ?? string.Empty; }
+        internal readonly Dictionary<EmailAddressKey, EmailAddress> addresses = new Dictionary<EmailAddressKey, EmailAddress>();
+
+        public bool TryGetValue(EmailAddressKey key, out EmailAddress emailAddress)
+        {
+            return addresses.TryGetValue(key, out emailAddress);
+        }
     }
 
     public class Contact : Item
@@ -258,7 +263,10 @@ namespace Microsoft.Exchange.WebServices.Data
             GivenName = (string)element.Attribute("GivenName");
             Surname = (string)element.Attribute("Surname");
             CompanyName = (string)element.Attribute("CompanyName");
-            EmailAddresses.EmailAddress1 = (string)element.Attribute("Email");
+            if (element.Attribute("Email") != null)
+            {
+                EmailAddresses.addresses[EmailAddressKey.EmailAddress1] = new EmailAddress(DisplayName, (string)element.Attribute("Email"), Data.MailboxType.Contact);
+            }
             if (element.Attribute("BusinessFax") != null)
             {
                 PhoneNumbers[PhoneNumberKey.BusinessFax] = (string)element.Attribute("BusinessFax");

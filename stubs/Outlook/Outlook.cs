@@ -171,7 +171,7 @@ namespace Microsoft.Office.Interop.Outlook
         public object Find(string filter)
         {
             int start = filter.IndexOf('\'');
-            string name = filter.Substring(start + 1, filter.LastIndexOf('\'') - start - 1);
+            string name = filter.Substring(start + 1, filter.LastIndexOf('\'') - start - 1).Replace("''", "'");
             return items.OfType<ContactItem>().FirstOrDefault(c => c.FullName == name);
         }
 
@@ -214,11 +214,6 @@ namespace Microsoft.Office.Interop.Outlook
             element.Remove();
             session.Save();
         }
-
-        public static explicit operator ContactItem(Recipient recipient)
-        {
-            return recipient.Contact;
-        }
     }
 
     public class DistListItem
@@ -238,7 +233,7 @@ namespace Microsoft.Office.Interop.Outlook
         public Recipient GetMember(int index)
         {
             XElement member = element.Elements("Member").ElementAt(index - 1);
-            return new Recipient(new AddressEntry(session, member), new ContactItem(session, member));
+            return new Recipient(new AddressEntry(session, member));
         }
 
         public void RemoveMember(Recipient recipient)
@@ -259,13 +254,11 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class Recipient
     {
-        internal Recipient(AddressEntry addressEntry, ContactItem contact = null)
+        internal Recipient(AddressEntry addressEntry)
         {
             AddressEntry = addressEntry;
-            Contact = contact;
         }
 
-        internal ContactItem Contact { get; private set; }
         public AddressEntry AddressEntry { get; private set; }
         public string Name { get { return AddressEntry.Name; } }
 
@@ -320,6 +313,14 @@ namespace Microsoft.Office.Interop.Outlook
         public ExchangeDistributionList GetExchangeDistributionList()
         {
             return Type == "DL" ? new ExchangeDistributionList(this, session) : null;
+        }
+
+        /// <summary>
+        /// The contact item behind a contact group's member; null for directory entries.
+        /// </summary>
+        public ContactItem GetContact()
+        {
+            return element.Name == "Member" ? new ContactItem(session, element) : null;
         }
     }
 
@@ -377,6 +378,7 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly Application application;
         internal Explorer(Application application) { this.application = application; }
         public NavigationPane NavigationPane { get { return new NavigationPane(application); } }
+        public void Close() { }
     }
 
     public class NavigationPane

@@ -20,14 +20,14 @@ namespace Print2Fax.Tests
                 @"<Exchange>
                     <Mailbox Address='ann@example.test' Password='secret' Name='Ann Lee' Company='Acme' Fax='5551000'>
                       <Folder Id='root' Name='Contacts' Class='IPF.Contact'>
-                        <Contact Id='c1' DisplayName='Bob Ray' CompanyName='Ray Ltd' BusinessFax='5552000' />
+                        <Contact Id='c1' DisplayName='Bob Ray' CompanyName='Ray Ltd' BusinessFax='5552000' Email='bob@ray.test' />
                         <Folder Id='f1' Name='Suppliers' Class='IPF.Contact'>
-                          <Contact Id='c2' DisplayName='Cy Dee' CompanyName='Dee Co' BusinessFax='5553000' />
+                          <Contact Id='c2' DisplayName='Cy Dee' CompanyName='Dee Co' BusinessFax='5553000' Email='cy@dee.test' />
                         </Folder>
                         <Folder Id='f2' Name='Empty' Class='IPF.Contact' />
                       </Folder>
                     </Mailbox>
-                    <Group Address='sales@example.test' Name='Sales'><Member Address='ann@example.test' /></Group>
+                    <Group Address='sales@example.test' Name='Sales Team'><Member Address='ann@example.test' /></Group>
                   </Exchange>");
             Environment.SetEnvironmentVariable("EXCHANGE_STANDIN_DIR", folder);
         }
@@ -47,7 +47,9 @@ namespace Print2Fax.Tests
 
             var folders = provider.GetExchangeFolders().Select(f => f.DisplayItem + "|" + f.FolderCategories).ToList();
             Assert.Equal(new[] { "Suppliers|Private Contact Folder", "Contacts|Contacts" }, folders);
-            Assert.Equal("Cy Dee", provider.GetPrivateContacts("Suppliers").Single().Name);
+            Assert.Equal("Cy Dee|cy@dee.test", provider.GetPrivateContacts("Suppliers").Select(c => c.Name + "|" + c.Address).Single());
+            provider.PrivateFoldersContacts("Empty", "", new Contact { Name = "Eve Orr", Company = "Orr", Fax = "5555000" }, "Create");
+            Assert.Equal("Eve Orr", provider.GetPrivateContacts("Empty").Single().Name);
 
             provider.CreateContact(new Contact { Name = "Dan Fox", Company = "Fox Inc", Fax = "5554000" });
             provider.UpdateContact(new Contact { Name = "Dan Fox Jr", Company = "Fox Inc", Fax = "5554001" }, "Dan Fox", "5554000");
@@ -55,7 +57,7 @@ namespace Print2Fax.Tests
             Assert.Contains(contacts, c => c.Name == "Dan Fox Jr" && c.Fax == "5554001" && c.Company == "Fox Inc");
 
             Assert.True(provider.DeleteContact(new Contact { Name = "Dan Fox Jr", Fax = "5554001" }).Success);
-            Assert.Equal(new[] { "Bob Ray" }, provider.GetContactDetails().Select(c => c.Name));
+            Assert.Equal(new[] { "Bob Ray|bob@ray.test" }, provider.GetContactDetails().Select(c => c.Name + "|" + c.Address));
         }
 
         [Fact]
@@ -64,8 +66,9 @@ namespace Print2Fax.Tests
             var provider = new ExchangeContactProvider("ann@example.test", "secret");
 
             var gal = provider.GetContacts();
-            Assert.Contains(gal, c => c.Name == "Ann Lee" && c.Fax == "5551000" && c.Address == "ann@example.test");
-            Assert.Equal("Sales", provider.PublicDistributionGroups("ann@example.test").Single().DisplayItem);
+            // Ann Lee and Sales Team each match two of the letter queries and are listed once.
+            Assert.Single(gal, c => c.Name == "Ann Lee" && c.Fax == "5551000" && c.Address == "ann@example.test");
+            Assert.Equal("Sales Team", provider.PublicDistributionGroups("ann@example.test").Single().DisplayItem);
             Assert.Empty(provider.PublicDistributionGroups("nobody@example.test"));
             Assert.Equal("Ann Lee", provider.GetPublicDistributionList("sales@example.test").Single().Name);
         }

@@ -138,6 +138,8 @@ namespace Print2Fax.Tests
             Assert.False(P2FDataAccessService.Login("demo", "wrong"));
             Assert.Equal("Invalid user name or password", P2FDataAccessService.ValidateWebPreferences("demo", "wrong"));
             Assert.Equal("success", P2FDataAccessService.ValidateWebPreferences("demo", "demo123"));
+            // An account that sees only the one system cover page.
+            Assert.Equal("success", P2FDataAccessService.ValidateWebPreferences("solo", "solo123"));
         }
 
         [Fact]

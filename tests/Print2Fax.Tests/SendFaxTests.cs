@@ -61,7 +61,8 @@ namespace Print2Fax.Tests
             Page(job, "page2.tif");
             File.WriteAllText(Path.Combine(job, "job.grp"), "");
             File.WriteAllText(Path.Combine(job, "job0001.txt"), "[RecipientData]\nTokens=%{RecptName:Ann Lee}%{Company:Acme}%{FaxNumber:15551230001}\nRecipient First Page=1\nRecipient Last Page=2\n");
-            File.WriteAllText(Path.Combine(job, "job0002.txt"), "[RecipientData]\nTokens=%{RecptName:Bob Ray}%{FaxNumber:15551230002}\nRecipient First Page=1\nRecipient Last Page=2\n");
+            // The last token is cut off: the ones before it still count.
+            File.WriteAllText(Path.Combine(job, "job0002.txt"), "[RecipientData]\nTokens=%{RecptName:Bob Ray}%{FaxNumber:15551230002}%{Company:Ray\nRecipient First Page=1\nRecipient Last Page=2\n");
 
             var capture = new BiPrnDrv(spool);
             var captured = new ManualResetEventSlim();

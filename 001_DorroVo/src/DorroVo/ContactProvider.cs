@@ -98,9 +98,9 @@ namespace DorroVo
                         }
                     }
                 }
-                // This check sits inside the paging loop, so when more than one page is read, the
-                // "Contacts" entry is added once per page.
-                if (containsItems.Any())
+                // This check sits inside the paging loop, so it is limited to the first page, and
+                // the "Contacts" entry is added once.
+                if (offset == 0 && containsItems.Any())
                 {
                     AddressBookFolder cvbvc = new AddressBookFolder()
                     {
@@ -158,6 +158,26 @@ namespace DorroVo
                 // that name at any depth under Contacts is visited until one of them returns.
                 foreach (var folder in findResults.Folders.Where(x => x.DisplayName.Equals(folderName)))
                 {
+                    // The Create branch saves the new contact in the first folder of that name,
+                    // whether or not the folder holds items yet.
+                    if (curdOperationType == "Create")
+                    {
+                        Microsoft.Exchange.WebServices.Data.Contact Ccontact = new Microsoft.Exchange.WebServices.Data.Contact(service);
+                        Ccontact.DisplayName = contact.Name;
+                        if (contact.Name.IndexOf(' ') > -1)
+                        {
+                            Ccontact.GivenName = contact.Name.Substring(0, contact.Name.IndexOf(' '));
+                            Ccontact.Surname = contact.Name.Substring(contact.Name.IndexOf(' ') + 1);
+                        }
+                        else
+                        {
+                            Ccontact.GivenName = contact.Name;
+                        }
+                        Ccontact.CompanyName = contact.Company;
+                        Ccontact.PhoneNumbers[PhoneNumberKey.BusinessFax] = contact.Fax;
+                        Ccontact.Save(folder.Id);
+                        return;
+                    }
                     if (folder.TotalCount > 0)
                     {
 
@@ -200,29 +220,6 @@ namespace DorroVo
                                         return;
                                     }
                                 }
-                                // The Create branch runs for the first Contact item found in the
-                                // named folder, whatever that item's display name is, and saves
-                                // the new contact in that folder. A folder with TotalCount 0, or
-                                // one with no Contact item in its first 200 items, gets nothing
-                                // created.
-                                if (curdOperationType == "Create")
-                                {
-                                    Microsoft.Exchange.WebServices.Data.Contact Ccontact = new Microsoft.Exchange.WebServices.Data.Contact(service);
-                                    Ccontact.DisplayName = contact.Name;
-                                    if (contact.Name.IndexOf(' ') > -1)
-                                    {
-                                        Ccontact.GivenName = contact.Name.Substring(0, contact.Name.IndexOf(' '));
-                                        Ccontact.Surname = contact.Name.Substring(contact.Name.IndexOf(' ') + 1);
-                                    }
-                                    else
-                                    {
-                                        Ccontact.GivenName = contact.Name;
-                                    }
-                                    Ccontact.CompanyName = contact.Company;
-                                    Ccontact.PhoneNumbers[PhoneNumberKey.BusinessFax] = contact.Fax;
-                                    Ccontact.Save(folder.Id);
-                                    return;
-                                }
 
                             }
                         }
@@ -254,9 +251,9 @@ namespace DorroVo
 
             }
             // An entry matching several letters is returned once per letter, so the batches are
-            // reduced with Distinct. That only collapses entries that compare as equal, and the
-            // result is stored in the shared nrUniqueNames field, so later calls overwrite it.
-            nrUniqueNames = nrGal.AsQueryable().Distinct();  //I know that ResolveName is actually case-insensitive, so we'll just return the distinct names 
+            // reduced to one entry per mailbox address. The result is stored in the shared
+            // nrUniqueNames field, so later calls overwrite it.
+            nrUniqueNames = nrGal.GroupBy(n => n.Mailbox.Address).Select(g => g.First()).AsQueryable();  //I know that ResolveName is actually case-insensitive, so we'll just return the distinct names 
 
             foreach (NameResolution nrVal in nrUniqueNames)
             {
@@ -300,7 +297,7 @@ namespace DorroVo
                     nrGal.AddRange(service.ResolveName(s, ResolveNameSearchLocation.DirectoryOnly, true).ToArray()); //run that list through the ResolveName operation once for each letter in the alphabet. (This is necessary because ResolveName can only return at most 100 matches, so by providing only 1 letter we can be reasonably sure that we enumerate all of the users in a GAL!  ....mostly...)
 
                 }
-                nrUniqueNames = nrGal.AsQueryable().Distinct();  //I know that ResolveName is actually case-insensitive, so we'll just return the distinct names
+                nrUniqueNames = nrGal.GroupBy(n => n.Mailbox.Address).Select(g => g.First()).AsQueryable();  //I know that ResolveName is actually case-insensitive, so we'll just return the distinct names
 
                 // Only directory entries whose mailbox type is set and reads "PublicGroup" are
                 // kept. Entries with no mailbox type are dropped here, before any group is
@@ -450,8 +447,8 @@ namespace DorroVo
             // found by this method.
             ContactsFolder contactsfolder = ContactsFolder.Bind(service, WellKnownFolderName.Contacts);
             // The page size is the folder's total count, capped at 1000, so at most 1000 matches
-            // are read. A folder whose TotalCount is 0 gives a view of size 0.
-            ItemView view = new ItemView(contactsfolder.TotalCount < 1000 ? contactsfolder.TotalCount : 1000);
+            // are read. An empty folder still gets a view of size 1, the smallest one allowed.
+            ItemView view = new ItemView(contactsfolder.TotalCount < 1000 ? Math.Max(contactsfolder.TotalCount, 1) : 1000);
             view.PropertySet = new PropertySet(BasePropertySet.IdOnly, new PropertyDefinitionBase[] { ContactSchema.DisplayName });
 
             // With no fax given, the search matches on display name alone. Otherwise display name
@@ -585,7 +582,7 @@ namespace DorroVo
                         ID = contactExchange.Id == null ? "" : contactExchange.Id.UniqueId,
                         Fax = phn,
 
-                        Address = contactExchange.EmailAddresses.ToString(),
+                        Address = contactExchange.EmailAddresses.TryGetValue(EmailAddressKey.EmailAddress1, out EmailAddress email) ? email.Address : null,
                         Company = contactExchange.CompanyName
 
                     });
@@ -672,7 +669,7 @@ namespace DorroVo
                                     Name = contactExchange.DisplayName,
                                     ID = item.Id == null ? "" : item.Id.UniqueId,
                                     Fax = phn,
-                                    Address = contactExchange.EmailAddresses.ToString(),
+                                    Address = contactExchange.EmailAddresses.TryGetValue(EmailAddressKey.EmailAddress1, out EmailAddress email) ? email.Address : null,
                                     Company = contactExchange.CompanyName
                                 });
                             }
@@ -734,9 +731,9 @@ namespace DorroVo
                 try
                 {
                     FindFoldersResults folderResults = contactsFolder.FindFolders(folderView);
-                    // The cast to ContactsFolder throws for a subfolder of another type. The catch
-                    // then ends the loop, keeping the folders collected so far.
-                    foreach (Microsoft.Exchange.WebServices.Data.ContactsFolder folder in folderResults)
+                    // Subfolders of another type are passed over; any other error ends the loop
+                    // in the catch, keeping the folders collected so far.
+                    foreach (Microsoft.Exchange.WebServices.Data.ContactsFolder folder in folderResults.OfType<Microsoft.Exchange.WebServices.Data.ContactsFolder>())
                     {
                         folder.Load();
                         folders.Add(folder);

@@ -93,18 +93,23 @@ namespace DorroVo
         /// </summary>
         public static Address[] GetMembers(string groupName)
         {
-            GroupPrincipal gp = GroupPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain), groupName);
-            List<Address> addressList = new List<Address>();
-            if (gp != null)
+            using (PrincipalContext context = new PrincipalContext(ContextType.Domain))
+            using (GroupPrincipal gp = GroupPrincipal.FindByIdentity(context, groupName))
             {
-                PrincipalSearchResult<Principal> members = gp.GetMembers();
-                foreach (Principal p in members)
+                List<Address> addressList = new List<Address>();
+                if (gp != null)
                 {
-                    Address address = new Address(p.Guid.ToString(), p.Name, p.GetCompany().ToString(), p.GetFaxNumber().ToString());
-                    addressList.Add(address);
+                    using (PrincipalSearchResult<Principal> members = gp.GetMembers())
+                    {
+                        foreach (Principal p in members)
+                        {
+                            Address address = new Address(p.Guid.ToString(), p.Name, p.GetCompany().ToString(), p.GetFaxNumber().ToString());
+                            addressList.Add(address);
+                        }
+                    }
                 }
+                return addressList.ToArray();
             }
-            return addressList.ToArray();
         }
 
         /// <summary>
@@ -156,7 +161,7 @@ namespace DorroVo
             {
                 RootPath = "LDAP://" + DomainPath;
                 DirectoryEntry parser = new DirectoryEntry(RootPath, email, password, AuthenticationTypes.Secure);
-                DirectorySearcher search1 = new DirectorySearcher(parser);
+                using (DirectorySearcher search1 = new DirectorySearcher(parser))
                 using (parser)
                 {                    
                     if (attributeData == "contact")
@@ -174,7 +179,10 @@ namespace DorroVo
                     search1.Sort.Direction = SortDirection.Ascending;
                     search1.Sort.PropertyName = "cn";
 
-                    return search1.FindAll().Cast<SearchResult>().Select(r => new Address(r.GetDirectoryEntry())).ToArray();
+                    using (SearchResultCollection results = search1.FindAll())
+                    {
+                        return results.Cast<SearchResult>().Select(r => new Address(r.GetDirectoryEntry())).ToArray();
+                    }
                 }
             }
         }

@@ -25,8 +25,7 @@ namespace DorroVo
         private NameSpace mapi;
         private Application outLook;
         /// <summary>
-        /// Counts contact subfolders across calls. It is never reset, so it keeps growing on the
-        /// same instance.
+        /// Counts contact subfolders within one GetOutlookContactFolder call, which resets it.
         /// </summary>
         private int iFolderCountMin;
         /// <summary>
@@ -278,9 +277,9 @@ namespace DorroVo
                     {
                         log.InfoFormat("Getting the contact");
                         // Find returns the first item whose FullName equals the old name. The name
-                        // is placed inside single quotes in the filter text.
+                        // is placed inside single quotes in the filter text, its own quotes doubled.
                         string oldContactItem =
-                            string.Format("[FullName] = '{0}'", oldContactName);
+                            string.Format("[FullName] = '{0}'", oldContactName.Replace("'", "''"));
                         chkContact = (ContactItem)myFolder.Items.Find((oldContactItem));
 
                         if (chkContact != null)
@@ -313,7 +312,7 @@ namespace DorroVo
                         if (accountFolder != null)
                         {
                             log.InfoFormat("Getting the contact");
-                            chkContact = accountFolder.Items.Find($"[FullName]='{oldContactName}'") as ContactItem;
+                            chkContact = accountFolder.Items.Find($"[FullName]='{oldContactName.Replace("'", "''")}'") as ContactItem;
 
                             if (chkContact != null)
                             {
@@ -720,7 +719,7 @@ namespace DorroVo
 
                     // In the default-account path the folder is used without a null check. A
                     // missing folder surfaces as an exception in the catch below.
-                    myItems = myFolder.Items.Find((string.Format("[FullName]='{0}'", contactFullName))) as ContactItem;
+                    myItems = myFolder.Items.Find((string.Format("[FullName]='{0}'", contactFullName.Replace("'", "''")))) as ContactItem;
 
                     if (myItems != null)
                     {
@@ -745,7 +744,7 @@ namespace DorroVo
                         if (myFolder != null)
                         {
                             log.InfoFormat("Getting the contact");
-                            myItems = myFolder.Items.Find((string.Format("[FullName]='{0}'", contactFullName))) as ContactItem;
+                            myItems = myFolder.Items.Find((string.Format("[FullName]='{0}'", contactFullName.Replace("'", "''")))) as ContactItem;
 
                             if (myItems != null)
                             {
@@ -847,7 +846,10 @@ namespace DorroVo
                 if (folder != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
                 if (explorer != null)
+                {
+                    explorer.Close();
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(explorer);
+                }
                 if (myDefaultFolder != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(myDefaultFolder);
                 if (mapi != null)
@@ -907,9 +909,10 @@ namespace DorroVo
                     catch(Exception e)
                     {
                         // The first failure is logged and the whole query is repeated once.
-                        // Entries added before the failure stay in the list, so the retry can add
+                        // Entries added before the failure are dropped, so the retry does not add
                         // names that are already there.
                         log.Error("Error while getting distribution list : ", e);
+                        contactsGrp.Clear();
 
                         log.InfoFormat("Trying again");
                         try
@@ -1048,6 +1051,7 @@ namespace DorroVo
             catch (Exception e)
             {
                 log.ErrorFormat("Error while getting distribution list members : {0}", e);
+                logMessage = "Error:" + e.Message;
             }
             finally
             {
@@ -1173,10 +1177,10 @@ namespace DorroVo
 
                             if (member.Name == groupContactName)
                             {
-                                // This cast from a Recipient to a ContactItem throws if the member
-                                // is not a contact item. The exception goes to the catch, which
-                                // reports it as member not found.
-                                ContactItem objcontact = (ContactItem)member;
+                                // The member's address entry leads to its contact item. A member
+                                // that is not a contact gives null, and the exception goes to the
+                                // catch, which reports it as member not found.
+                                ContactItem objcontact = member.AddressEntry.GetContact();
                                 objcontact.FullName = newContact.Name;
                                 objcontact.CompanyName = newContact.Company;
                                 objcontact.BusinessFaxNumber = newContact.Fax;
@@ -1265,6 +1269,7 @@ namespace DorroVo
                 mapi = outLook.GetNamespace("MAPI");
 
                 folder = outLook.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts);
+                iFolderCountMin = 0;
                 foreach (Folder items in folder.Folders)
                 {
                     // With the counter starting at 0, subfolder number 8 is the first one whose
@@ -1407,7 +1412,7 @@ namespace DorroVo
                             foreach (ContactItem itemres in item.Folder.Items)
                             {
 
-                                string[] eachMail = itemres.Email1DisplayName.Split('(');
+                                string[] eachMail = (itemres.Email1DisplayName ?? string.Empty).Split('(');
                                 if (eachMail.Length > 1)
                                 {
                                     emailAdd = string.Join(")", eachMail.Skip(1)).TrimEnd(')');
@@ -1543,7 +1548,7 @@ namespace DorroVo
                                     {
                                         Name = itemres.FullName,
                                         ID = itemres.EntryID,
-                                        Address = emailAdd,
+                                        Address = itemres.Email1Address,
                                         Company = itemres.CompanyName,
                                         Fax = itemres.BusinessFaxNumber,
                                     };

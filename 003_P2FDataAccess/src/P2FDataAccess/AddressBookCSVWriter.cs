@@ -66,7 +66,8 @@ namespace P2FDataAccess
         {
             int contactsWritten = 0;
 
-            // Each field is wrapped in double quotes and each line ends with the platform newline.
+            // Each field is wrapped in double quotes, with a quote inside it doubled, and each line
+            // ends with the platform newline.
             string rowFormatString = "\"{0}\",\"{1}\",\"{2}\"" + Environment.NewLine;
 
             StringBuilder sb = new StringBuilder();
@@ -97,9 +98,9 @@ namespace P2FDataAccess
                             string.IsNullOrWhiteSpace(dataRow["Fax Number"].ToString()) == false)
                         {
                             row = string.Format(rowFormatString,
-                            dataRow["Name"],
-                            dataRow["Company"],
-                            dataRow["Fax Number"]);
+                            dataRow["Name"].ToString().Replace("\"", "\"\""),
+                            dataRow["Company"].ToString().Replace("\"", "\"\""),
+                            dataRow["Fax Number"].ToString().Replace("\"", "\"\""));
 
                             info = Encoding.ASCII.GetBytes(row);
                             fs.Write(info, 0, info.Length);
@@ -135,7 +136,7 @@ namespace P2FDataAccess
 
                 foreach (Contact contact in contactStore.ListContacts())
                 {
-                    row = string.Format(rowFormatString, contact.Name, contact.Company, contact.FaxNumber);
+                    row = string.Format(rowFormatString, contact.Name?.Replace("\"", "\"\""), contact.Company?.Replace("\"", "\"\""), contact.FaxNumber?.Replace("\"", "\"\""));
 
                     info = Encoding.ASCII.GetBytes(row);
                     fs.Write(info, 0, info.Length);

@@ -194,6 +194,7 @@ namespace P2FDataAccess
             catch (Exception ex)
             {
                 log.Error("SaveContactStoreDataTable Error :", ex);
+                throw new CannotModifyContactException(ex.Message);
             }
         }
 
@@ -796,11 +797,12 @@ namespace P2FDataAccess
                                         {
                                             // A failed delete returns its own Response at once.
                                             // Rows before this one have already been applied
-                                            // locally and remotely, and rows after it are not
-                                            // processed.
+                                            // locally and remotely (new contacts are written
+                                            // first), and rows after it are not processed.
                                             Response status_inner = GlobalData.ExchangeProvider.DeleteContact(GetContact(existingContactEntry));
                                             if (!status_inner.Success)
                                             {
+                                                contactStore.AddContacts(contactsToAdd);
                                                 return status_inner;
                                             }
                                         }
@@ -817,6 +819,7 @@ namespace P2FDataAccess
                                             Response status_inner = GlobalData.Office365Provider.DeleteContact(GetContact(existingContactEntry));
                                             if (!status_inner.Success)
                                             {
+                                                contactStore.AddContacts(contactsToAdd);
                                                 return status_inner;
                                             }
                                         }
@@ -951,8 +954,8 @@ namespace P2FDataAccess
                 }
 
                 // New contacts are written in one batch after the loop, while remote creates
-                // happen row by row inside it. A return from a failed remote delete skips this
-                // write for every contact collected so far.
+                // happen row by row inside it. A return from a failed remote delete writes the
+                // contacts collected so far first.
                 if (contactsToAdd.Count > 0)
                 {
                     log.InfoFormat("Adding {0} contacts to contact store", contactsToAdd.Count);

@@ -74,7 +74,7 @@ namespace P2FDataAccess
                     }
                     // The returned value is ignored. If the account details fail to load, login
                     // still succeeds. Any exception here is caught below, so login then returns
-                    // false after HasLogin was already set to true.
+                    // false and HasLogin is cleared again.
                     GetUserAccount();
 
                     log.Info("Authentication successful for login " + userName);
@@ -91,6 +91,7 @@ namespace P2FDataAccess
                 // Any exception, including network and SOAP faults, is reported as a failed login
                 // rather than passed on.
                 log.Error("Unhandled error while attempting Authentication API: " + e.Message);
+                GlobalData.HasLogin = false;
                 return false;
             }
         }
@@ -1294,7 +1295,7 @@ namespace P2FDataAccess
                         });
                         // A repeated address is not added to the duplicate list again, but the
                         // contact itself is still added, so duplicates remain in this list.
-                        if (slCheckDuplicate[contact.Address] == null)
+                        if (contact.Address != null && slCheckDuplicate[contact.Address] == null)
                         {
                             slCheckDuplicate.Add(contact.Address, contact.Name);
                         }
@@ -1447,7 +1448,7 @@ namespace P2FDataAccess
                             Company = contact.Company,
                             Faxnumber = contact.Fax
                         });
-                        if (slCheckDuplicate[contact.Address] == null)
+                        if (contact.Address != null && slCheckDuplicate[contact.Address] == null)
                         {
                             slCheckDuplicate.Add(contact.Address, contact.Name);
                         }
@@ -1466,7 +1467,7 @@ namespace P2FDataAccess
                         // collected are still returned as success.
                         foreach (DorroVo.Contact contact in outlookContactProvider.GetOutlookSharedGroup(ref Error))
                         {
-                            if (!slCheckDuplicate.Contains(contact.Address))
+                            if (contact.Address == null || !slCheckDuplicate.Contains(contact.Address))
                             {
                                 listItems.Add(new Contact()
                                 {
@@ -2443,7 +2444,10 @@ namespace P2FDataAccess
                 return null;
             }
 
-            return regProfileList.GetSubKeyNames();
+            using (regProfileList)
+            {
+                return regProfileList.GetSubKeyNames();
+            }
         }
 
         public static string ValidateWebPreferences(string ServiceUserName, string ServicePassword)

@@ -1516,8 +1516,8 @@ namespace P2FDataAccess
                     if (!client.GetFaxCoverList(ServiceUserName, ServicePassword, out covers, out error))
                         return error.ErrorString;
 
-                    // Fewer than two covers is treated as a failed check.
-                    if (covers.Length < 2)
+                    // An empty cover list is treated as a failed check.
+                    if (covers.Length < 1)
                     {
                         return "Unable to validate credentials at this time";
                     }

@@ -101,9 +101,9 @@ namespace Print2Fax
             String strConn =
        "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + fileName +
        ";Extended Properties=\"Excel 8.0;HDR=" + header + ";IMEX=1;\"";
-            // Only a lowercase ".xlsx" extension switches to the ACE 12.0 provider; every other
+            // An ".xlsx" extension, in any case, switches to the ACE 12.0 provider; every other
             // file goes through Jet 4.0 as an Excel 8.0 workbook.
-            if (Path.GetExtension(fileName) == ".xlsx")
+            if (string.Equals(Path.GetExtension(fileName), ".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + fileName +
                             ";Extended Properties=\"Excel 12.0;HDR=" + header + ";IMEX=1;\"";
@@ -148,7 +148,7 @@ namespace Print2Fax
             ValidateFile();
 
             string strConn = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + fileName + ";Extended Properties=Excel 8.0;";
-            if (Path.GetExtension(fileName) == ".xlsx")
+            if (string.Equals(Path.GetExtension(fileName), ".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 strConn = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + fileName +
                             ";Extended Properties=\"Excel 12.0;IMEX=1;\"";

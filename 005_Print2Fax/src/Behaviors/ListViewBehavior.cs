@@ -51,6 +51,7 @@ namespace Print2Fax.Behaviors
         {
             base.OnDetaching();
             this.AssociatedObject.Loaded -= new RoutedEventHandler(OnListViewLoaded);
+            DependencyPropertyDescriptor.FromProperty(ListView.ItemsSourceProperty, typeof(ListView))?.RemoveValueChanged(this.AssociatedObject, OnItemsSourceChanged);
         }
 
         private void OnListViewLoaded(object sender, RoutedEventArgs e)
@@ -60,7 +61,9 @@ namespace Print2Fax.Behaviors
             if (prop != null)
             {
                 // ListView has no ItemsSource changed event, so the property descriptor supplies
-                // the notification.
+                // the notification. Removing before adding keeps a single handler when the list
+                // is loaded again.
+                prop.RemoveValueChanged(this.AssociatedObject, OnItemsSourceChanged);
                 prop.AddValueChanged(this.AssociatedObject, OnItemsSourceChanged);
             }
         }

@@ -57,14 +57,14 @@ namespace Print2Fax.Converters
                     {
                         log.DebugFormat("Failed to convert the file {0} to image format in the {1} attempt", tifPath, currentAttempt);
                         currentAttempt++;
-                        // With allowedAttempts at 3, a failed first read waits 500 ms and tries
-                        // again. A failed second read rethrows the exception to the binding.
-                        if (currentAttempt < allowedAttempts)
+                        // With allowedAttempts at 3, a failed first or second read waits 500 ms
+                        // and tries again. A failed third read rethrows the exception to the binding.
+                        if (currentAttempt <= allowedAttempts)
                         {
                             log.DebugFormat("Waiting for a while to release the file {0} from other process", tifPath);
                             Thread.Sleep(500);
                         }
-                        else if (currentAttempt == allowedAttempts)
+                        else
                         {
                             throw _ex;
                         }

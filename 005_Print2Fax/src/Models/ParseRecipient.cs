@@ -67,6 +67,9 @@ namespace Print2Fax.Models
 
                 // identify end position
                 int iEnd = sRecipientFaxNumber.IndexOf("}", iStart + 1);
+                // a token with no closing brace ends the parsing
+                if (iEnd < 0)
+                    break;
 
                 // get the substring
                 string sToken = sRecipientFaxNumber.Substring(iStart, iEnd - iStart + 1);

@@ -805,7 +805,7 @@ namespace Print2Fax.Service
                     ConfigSettings.ServerSideCoverPageName = GlobalData.UserAccountDefault.ServerDefaultCoverPageName;
                 }
                 // If cover page returned by server defaults is not present in the user cover page lists, default it to user cover page
-                else if (GlobalData.ListCoverPages.SingleOrDefault(c => c.CoverPageName == ConfigSettings.ServerSideCoverPageName) == null && GlobalData.UserAccountDefault != null)
+                else if (GlobalData.ListCoverPages.FirstOrDefault(c => c.CoverPageName == ConfigSettings.ServerSideCoverPageName) == null && GlobalData.UserAccountDefault != null)
                 {
                     log.InfoFormat(@"Cover page in user settings {0} could not be found in cover page list returned, setting cover page to user default {1}",
                         ConfigSettings.ServerSideCoverPageName,

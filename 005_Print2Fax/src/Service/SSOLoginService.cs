@@ -285,9 +285,10 @@ namespace Print2Fax.Service
                         // The timer is set to fire 30 seconds before expiry. For example, 300 s
                         // remaining gives 300000 - 30000 = 270000 ms.
                         refreshTokenTimer.Interval = (remainingTime.TotalSeconds * 1000) - (30 * 1000);
+                        refreshTokenTimer.Elapsed -= AccessTokenTimer_Elapsed;
                         refreshTokenTimer.Elapsed += AccessTokenTimer_Elapsed;
                         refreshTokenTimer.AutoReset = true;
-                        refreshTokenTimer.Enabled = false;
+                        refreshTokenTimer.Enabled = true;
                         result = true;
                     }
                     else
@@ -408,7 +409,7 @@ namespace Print2Fax.Service
                     refreshTokenTimer.Elapsed -= AccessTokenTimer_Elapsed;
                     refreshTokenTimer.Elapsed += AccessTokenTimer_Elapsed;
                     refreshTokenTimer.AutoReset = true;
-                    refreshTokenTimer.Enabled = false;
+                    refreshTokenTimer.Enabled = true;
                     return true;
                 }
                 else
@@ -423,6 +424,8 @@ namespace Print2Fax.Service
         }
         private void AccessTokenTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // Renews the token before it expires; a successful renewal sets the next interval.
+            GetNewAccessToken().GetAwaiter().GetResult();
         }
         private async Task<bool> GetNewAccessToken(bool showExpiryPopup)
         {
@@ -450,6 +453,8 @@ namespace Print2Fax.Service
                 // The refresh request uses only the client id. The refresh token comes from
                 // GlobalData, not from the field.
                 var response = tokenClient.RequestRefreshTokenAsync(GlobalData.RefreshToken).GetAwaiter().GetResult();
+                client.Dispose();
+                handler.Dispose();
 
                 if (!response.IsError)
                 {

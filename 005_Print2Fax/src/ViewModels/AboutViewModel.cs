@@ -162,9 +162,9 @@ namespace Print2Fax.ViewModels
                     {
                         log.Info("Technical Assistance Command- Log file capturing starts");
                         string[] LogFiles = Directory.GetFiles(LogFolders[0]);
-                        // A Logs folder holding only one file is skipped altogether, so no Logs
-                        // folder is created in the package for it.
-                        if (LogFiles.Length > 1)
+                        // An empty Logs folder is skipped altogether, so no Logs folder is
+                        // created in the package for it.
+                        if (LogFiles.Length > 0)
                         {
                             // Cut-off date for logs. If LogFileCapturingDays is 7 and today is the
                             // 20th, only logs dated after the 13th are copied.
@@ -296,10 +296,11 @@ namespace Print2Fax.ViewModels
             catch (Exception ex)
             {
                 // The processing folder is cleaned up on failure so that no partial package is
-                // left. A zip written before the failure stays where it is.
+                // left, and the user is told. A zip written before the failure stays where it is.
                 log.Error("AboutViewModel : Exception occurred while processing the Technical Assistance request", ex);
                 if (Directory.Exists(TempConfigLogFolder))
                     Directory.Delete(TempConfigLogFolder, true);
+                Messages.ShowErrorMessage("The support assistance package could not be created: " + ex.Message);
             }
             log.Info("Technical Assistance command End");
             // The cursor is reset outside the try, so it returns to normal whether or not the

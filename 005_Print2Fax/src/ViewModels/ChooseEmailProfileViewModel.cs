@@ -70,17 +70,17 @@ namespace Print2Fax.ViewModels
             }
 
             ConfigSettings.MAPIProfile = ProfileSelected;
-            // Closes the window without setting DialogResult, so the OK path does not report true
-            // to the caller.
+            // OK reports DialogResult true to the caller.
+            win.DialogResult = true;
             win.Close();
 
         }
 
         private void RaiseCancelCommand(Window win)
         {
-            // Cancel reports DialogResult true without storing a profile, so callers cannot tell
+            // Cancel reports DialogResult false without storing a profile, so callers can tell
             // cancel from OK by the dialog result.
-            win.DialogResult = true;
+            win.DialogResult = false;
             win.Close();
         }
         #endregion

@@ -164,12 +164,14 @@ namespace Print2Fax.ViewModels
             }
             catch (Exception exception)
             {
-                // Errors are only logged; the user gets no message, and the cursor can stay on
-                // wait if the connect call throws.
+                // The cursor is reset and the user told, as when the server refuses the
+                // credentials.
+                Cursor.Current = Cursors.Default;
                 log.Error("Unknown error while connecting to exchange server.");
 
                 /* in case of unknown exception */
                 log.Error("Error Info : ", exception);
+                Messages.ShowInformationMessage("Could not connect to exchange, either your internet is down or you have provided wrong credentials", false);
             }
         }
 

@@ -250,9 +250,8 @@ namespace Print2Fax.ViewModels
                 if (!string.IsNullOrEmpty(FolderBrowseUserControl.SelectedPathName.ToString()))
                 {
                     log.InfoFormat("Importing addresses from file: {0}", FolderBrowseUserControl.SelectedPathName.ToString());
-                    // The extension match is case-sensitive, so ".XLSX" or ".CSV" falls through to
-                    // the unsupported message.
-                    switch (Path.GetExtension(FolderBrowseUserControl.SelectedPathName.ToString()))
+                    // The extension is matched in lower case, so ".XLSX" or ".CSV" is taken too.
+                    switch (Path.GetExtension(FolderBrowseUserControl.SelectedPathName.ToString()).ToLowerInvariant())
                     {
                         case ".xls":
                         case ".xlsx":
@@ -484,8 +483,8 @@ namespace Print2Fax.ViewModels
         private void ResetSelectAllCheck()
         {
             // This is true only when every contact is selected and the list is not empty, so an
-            // empty grid never shows select-all as checked.
-            IsSelectAllChecked = Contacts.Count > 0 && SelectedContacts.Count == Contacts.Count ? true : false;
+            // empty grid, or none after a failed load, never shows select-all as checked.
+            IsSelectAllChecked = Contacts != null && Contacts.Count > 0 && SelectedContacts.Count == Contacts.Count ? true : false;
         }
         #endregion
 

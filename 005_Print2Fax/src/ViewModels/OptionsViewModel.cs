@@ -163,10 +163,10 @@ namespace Print2Fax.ViewModels
                 Save();
                 win.DialogResult = true;
                 win.Close();
+                // Cleared only once the input is valid, so a retry after a failed check still
+                // requires the reference code.
+                GlobalData.IsCheckReferenceId = false;
             }
-            // Cleared on every OK click, valid or not, so a retry after a failed check skips the
-            // reference code requirement.
-            GlobalData.IsCheckReferenceId = false;
         }
 
         private bool ValidateInput()
@@ -245,11 +245,11 @@ namespace Print2Fax.ViewModels
             SelectableDateEnd = DateTime.Now.AddDays(4);
             ScheduledDate = dateTime;
             // "hh" gives the 12-hour clock, 01 to 12, and pairs with "tt" below; for example,
-            // 00:30 becomes hour 12 and "AM". The "tt" text depends on the current culture and may
-            // not match "AM" or "PM".
+            // 00:30 becomes hour 12 and "AM". The "tt" text is taken from the invariant culture,
+            // so it is always "AM" or "PM" as in TimePeriodList.
             ScheduledHour = Convert.ToInt32(dateTime.ToString("hh"));
             ScheduledMinute = dateTime.Minute;
-            ScheduledTimePeriod = dateTime.ToString("tt");
+            ScheduledTimePeriod = dateTime.ToString("tt", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private DateTime GetScheduledDateTime()

@@ -288,7 +288,7 @@ namespace Print2Fax.ViewModels
                         var rowIndex = radGridView.Items.IndexOf(contact);
                         // Selects every column of the copied row so the highlight matches what
                         // went to the clipboard.
-                        radGridView.SelectCellRegion(new CellRegion(0, rowIndex, radGridView.Columns.Count - 1, 1));
+                        radGridView.SelectCellRegion(new CellRegion(0, rowIndex, radGridView.Columns.Count, 1));
                     }
 
                     log.InfoFormat("Copied successfully.");
@@ -343,9 +343,6 @@ namespace Print2Fax.ViewModels
                 // thread.
                 ApplicationDoEvents();
                 int i = 0;
-                // One timestamp is taken before the loop, so every recipient gets the same
-                // completion time, not the time of its own send.
-                DateTime currentDateTime = DateTime.Now;
                 Cursor.Current = Cursors.WaitCursor;
                 // Iterating through the Messages List
                 foreach (var msg in messageList)
@@ -389,15 +386,16 @@ namespace Print2Fax.ViewModels
                             GlobalData.SendingFaxRecipients[i].Status = ContactStatus.Failed.ToString() + " " + msg.LastError;
                         }
 
-                        GlobalData.SendingFaxRecipients[i].Completedon = currentDateTime;
+                        // Each recipient's completion time is taken when its own send returns.
+                        GlobalData.SendingFaxRecipients[i].Completedon = DateTime.Now;
                         _eventAggregator.GetEvent<SendingFaxBookEvent>().Publish(null);
                         log.Info("Fax Failed: " + msg.LastError);
                     }
                     else
                     {
                         log.Info("Submitted");
-                        // Only the last job id is kept; with an empty list jobNo keeps the value
-                        // from an earlier message or stays empty.
+                        // Only the last job id is kept; with an empty list jobNo stays empty.
+                        jobNo = string.Empty;
                         foreach (var jobId in msg.JobIdList)
                         {
                             jobNo = jobId;
@@ -405,18 +403,20 @@ namespace Print2Fax.ViewModels
 
                         GlobalData.SendingFaxRecipients[i].Jobnumber = Helpers.Print2FaxHelper.ConvertJobNumber(jobNo);
                         GlobalData.SendingFaxRecipients[i].Status = ContactStatus.Sent.ToString();
-                        GlobalData.SendingFaxRecipients[i].Completedon = currentDateTime;
+                        // Each recipient's completion time is taken when its own send returns.
+                        GlobalData.SendingFaxRecipients[i].Completedon = DateTime.Now;
                         _eventAggregator.GetEvent<SendingFaxBookEvent>().Publish(null);
                     }
 
                     i++;
                 }
 
-                // Skipped when an exception is thrown, which leaves the wait cursor showing.
+                // When an exception is thrown, the catch resets the cursor instead.
                 Cursor.Current = Cursors.Default;
             }
             catch (Exception ex)
             {
+                Cursor.Current = Cursors.Default;
                 log.Error(ex);
                 Messages.ShowErrorMessage(ex.Message, false);
             }

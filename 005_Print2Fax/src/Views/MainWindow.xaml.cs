@@ -415,6 +415,8 @@ namespace Print2Fax.Views
                     printViewModel.BiPrnDrv.StopCapture();                
                 DocumentService.DeleteOldTIF();
                 log.DebugFormat("User selected to exit, closing application...");
+                // Hidden on every exit, with or without entered data, so no stale tray icon stays.
+                SendFaxIcon.Visible = false;
                 Application.Current.Shutdown();
             }
             finally
