@@ -98,9 +98,9 @@ namespace P2FDataAccess
                             string.IsNullOrWhiteSpace(dataRow["Fax Number"].ToString()) == false)
                         {
                             row = string.Format(rowFormatString,
-                            dataRow["Name"].ToString().Replace("\"", "\"\""),
-                            dataRow["Company"].ToString().Replace("\"", "\"\""),
-                            dataRow["Fax Number"].ToString().Replace("\"", "\"\""));
+                            EscapeQuotes(dataRow["Name"]),
+                            EscapeQuotes(dataRow["Company"]),
+                            EscapeQuotes(dataRow["Fax Number"]));
 
                             info = Encoding.ASCII.GetBytes(row);
                             fs.Write(info, 0, info.Length);
@@ -136,7 +136,7 @@ namespace P2FDataAccess
 
                 foreach (Contact contact in contactStore.ListContacts())
                 {
-                    row = string.Format(rowFormatString, contact.Name?.Replace("\"", "\"\""), contact.Company?.Replace("\"", "\"\""), contact.FaxNumber?.Replace("\"", "\"\""));
+                    row = string.Format(rowFormatString, EscapeQuotes(contact.Name), EscapeQuotes(contact.Company), EscapeQuotes(contact.FaxNumber));
 
                     info = Encoding.ASCII.GetBytes(row);
                     fs.Write(info, 0, info.Length);
@@ -145,6 +145,14 @@ namespace P2FDataAccess
 
             return contactStore.Records;
         }
+        /// <summary>
+        /// Doubles each double quote in a field, so the field stays inside its own quotes.
+        /// </summary>
+        private static string EscapeQuotes(object field)
+        {
+            return field?.ToString().Replace("\"", "\"\"");
+        }
+
         /// <summary>
         /// Ensures the file name has been set
         /// Otherwise throws an Exception
