@@ -82,8 +82,7 @@ namespace DorroVo
                         // one item, and have the class exactly "IPF.Contact".
                         if (folder.DisplayName == "GAL Contacts")
                         {
-                            var prikba = GetAddressBookFolder(folder);
-                            folders.Add(prikba);
+                            folders.Add(GetAddressBookFolder(folder));
                         }
                         else
                         {
@@ -102,12 +101,12 @@ namespace DorroVo
                 // the "Contacts" entry is added once.
                 if (offset == 0 && containsItems.Any())
                 {
-                    AddressBookFolder cvbvc = new AddressBookFolder()
+                    AddressBookFolder contactsFolder = new AddressBookFolder()
                     {
                         DisplayItem = "Contacts",
                         FolderCategories = "Contacts"
                     };
-                    folders.Add(cvbvc);
+                    folders.Add(contactsFolder);
                 }
                 // A null result ends paging. Otherwise MoreAvailable decides whether the next page
                 // is requested.
@@ -129,7 +128,7 @@ namespace DorroVo
 
 
         //Private Folder Contacts
-        public void PrivateFoldersContacts(string folderName, string contactDisplayName, Contact contact, string curdOperationType)
+        public void PrivateFoldersContacts(string folderName, string contactDisplayName, Contact contact, string operationType)
         {
 
             // Items are read from a single page of 200 starting at offset 0, so items past the
@@ -160,22 +159,22 @@ namespace DorroVo
                 {
                     // The Create branch saves the new contact in the first folder of that name,
                     // whether or not the folder holds items yet.
-                    if (curdOperationType == "Create")
+                    if (operationType == "Create")
                     {
-                        Microsoft.Exchange.WebServices.Data.Contact Ccontact = new Microsoft.Exchange.WebServices.Data.Contact(service);
-                        Ccontact.DisplayName = contact.Name;
+                        Microsoft.Exchange.WebServices.Data.Contact newContact = new Microsoft.Exchange.WebServices.Data.Contact(service);
+                        newContact.DisplayName = contact.Name;
                         if (contact.Name.IndexOf(' ') > -1)
                         {
-                            Ccontact.GivenName = contact.Name.Substring(0, contact.Name.IndexOf(' '));
-                            Ccontact.Surname = contact.Name.Substring(contact.Name.IndexOf(' ') + 1);
+                            newContact.GivenName = contact.Name.Substring(0, contact.Name.IndexOf(' '));
+                            newContact.Surname = contact.Name.Substring(contact.Name.IndexOf(' ') + 1);
                         }
                         else
                         {
-                            Ccontact.GivenName = contact.Name;
+                            newContact.GivenName = contact.Name;
                         }
-                        Ccontact.CompanyName = contact.Company;
-                        Ccontact.PhoneNumbers[PhoneNumberKey.BusinessFax] = contact.Fax;
-                        Ccontact.Save(folder.Id);
+                        newContact.CompanyName = contact.Company;
+                        newContact.PhoneNumbers[PhoneNumberKey.BusinessFax] = contact.Fax;
+                        newContact.Save(folder.Id);
                         return;
                     }
                     if (folder.TotalCount > 0)
@@ -192,7 +191,7 @@ namespace DorroVo
                                     // changed. The first such item within the first 200 of the
                                     // folder is updated or hard-deleted, and the method then
                                     // returns at once.
-                                    if (curdOperationType == "Update")
+                                    if (operationType == "Update")
                                     {
                                         contactExchange.DisplayName = contact.Name;
 
@@ -214,7 +213,7 @@ namespace DorroVo
                                         contactExchange.Update(Microsoft.Exchange.WebServices.Data.ConflictResolutionMode.AlwaysOverwrite);
                                         return;
                                     }
-                                    else if (curdOperationType == "Delete")
+                                    else if (operationType == "Delete")
                                     {
                                         contactExchange.Delete(Microsoft.Exchange.WebServices.Data.DeleteMode.HardDelete);
                                         return;
@@ -309,13 +308,13 @@ namespace DorroVo
                 // is ordinal and case-sensitive.
                 nrUniqueNames = nrUniqueNames.
                         Where(n => service.ExpandGroup(n.Mailbox.Address).Members.Any(m => m.Address == emailId));
-                foreach (var cnt in nrUniqueNames.ToList())
+                foreach (var resolution in nrUniqueNames.ToList())
                 {
                    
                     Contacts.Add(new AddressBookFolder
                     {
-                        DisplayItem = cnt.Contact.DisplayName,
-                        FolderCategories = cnt.Mailbox.Address
+                        DisplayItem = resolution.Contact.DisplayName,
+                        FolderCategories = resolution.Mailbox.Address
                     });
                 }
 
@@ -414,34 +413,33 @@ namespace DorroVo
         /// <param name="contactLocal">The contact.</param>
         public Response DeleteContact(Contact contactLocal)
         {
-            Response obj = new Response();
+            Response response = new Response();
             var contact = FindContactByDisplayName(service, contactLocal.Name, contactLocal.Fax);
 
             // A missing contact is reported as success, so a repeated delete of the same contact
             // also succeeds.
             if (contact == null)
             {
-                obj.Success = true;
-                return obj;
+                response.Success = true;
+                return response;
             }
 
             // HardDelete removes the item permanently instead of moving it to Deleted Items.
             contact.Delete(Microsoft.Exchange.WebServices.Data.DeleteMode.HardDelete);
             Console.WriteLine("Contact deleted.");
-            obj.Success = true;
-            return obj;
+            response.Success = true;
+            return response;
         }
 
         /// <summary>
         /// Finds the contact by display name.
         /// </summary>
         /// <param name="service">The service.</param>
-        /// <param name="DisplayName">Display name</param>
+        /// <param name="displayName">Display name</param>
         /// <returns>Contact</returns>
         public static Microsoft.Exchange.WebServices.Data.Contact FindContactByDisplayName(
-            Microsoft.Exchange.WebServices.Data.ExchangeService service, string DisplayName, string BussinessFax)
+            Microsoft.Exchange.WebServices.Data.ExchangeService service, string displayName, string businessFax)
         {
-            int contact_count_index = 0;
             FindItemsResults<Item> findResultsConnection = null;
             // Only the default Contacts folder is searched. Contacts in its subfolders are not
             // found by this method.
@@ -453,16 +451,16 @@ namespace DorroVo
 
             // With no fax given, the search matches on display name alone. Otherwise display name
             // and business fax must both match exactly (AND).
-            if (string.IsNullOrEmpty(BussinessFax))
+            if (string.IsNullOrEmpty(businessFax))
             {
-                SearchFilter.IsEqualTo searchFilter = new SearchFilter.IsEqualTo(ContactSchema.DisplayName, DisplayName);
+                SearchFilter.IsEqualTo searchFilter = new SearchFilter.IsEqualTo(ContactSchema.DisplayName, displayName);
                 findResultsConnection = service.FindItems(WellKnownFolderName.Contacts, searchFilter, view);
             }
             else
             {
                 List<SearchFilter> lstSearchFilter = new List<SearchFilter>();
-                lstSearchFilter.Add(new SearchFilter.IsEqualTo(ContactSchema.DisplayName, DisplayName));
-                lstSearchFilter.Add(new SearchFilter.IsEqualTo(ContactSchema.BusinessFax, BussinessFax));
+                lstSearchFilter.Add(new SearchFilter.IsEqualTo(ContactSchema.DisplayName, displayName));
+                lstSearchFilter.Add(new SearchFilter.IsEqualTo(ContactSchema.BusinessFax, businessFax));
                 SearchFilter searchFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, lstSearchFilter.ToArray());
                 findResultsConnection = service.FindItems(WellKnownFolderName.Contacts, searchFilter, view);
             }
@@ -478,9 +476,9 @@ namespace DorroVo
             }
             else
             {
-                // With several matches, the first one is returned, since contact_count_index is
-                // never changed from 0. Update and delete then act on that single item.
-                return findResultsConnection.Items[contact_count_index] as Microsoft.Exchange.WebServices.Data.Contact;
+                // With several matches, the first one is returned. Update and delete then act on
+                // that single item.
+                return findResultsConnection.Items[0] as Microsoft.Exchange.WebServices.Data.Contact;
             }
         }
 
@@ -564,9 +562,9 @@ namespace DorroVo
             List<Contact> Contacts = new List<Contact>();
             // Only the first 9999 items of the default Contacts folder are read, and its
             // subfolders are excluded.
-            var findResults1 = service.FindItems(WellKnownFolderName.Contacts, new ItemView(9999));
+            var findResults = service.FindItems(WellKnownFolderName.Contacts, new ItemView(9999));
 
-            foreach (var item in findResults1)
+            foreach (var item in findResults)
             {
                 if (item is Microsoft.Exchange.WebServices.Data.Contact)
                 {
@@ -603,16 +601,16 @@ namespace DorroVo
             // Only direct members are returned, because nested groups are not expanded further.
             // Members with a null name are dropped, and fax and company are left empty.
             var publicGroup = service.ExpandGroup(groupMailBoxAddress);
-            foreach (var eaddress in publicGroup.Members)
+            foreach (var member in publicGroup.Members)
             {
-                if (eaddress.Name != null)
+                if (member.Name != null)
                 {
                     Contact.Add(new Contact
                     {
-                        Name = eaddress.Name,
-                        ID = eaddress.Id == null ? "" : eaddress.Id.UniqueId,
+                        Name = member.Name,
+                        ID = member.Id == null ? "" : member.Id.UniqueId,
                         Fax = "",
-                        Address = eaddress.Address,
+                        Address = member.Address,
                         Company = ""
                     });
                 }
@@ -662,8 +660,8 @@ namespace DorroVo
                                 string phn = null;
                                 contactExchange.PhoneNumbers.TryGetValue(PhoneNumberKey.BusinessFax, out phn);
 
-                                byte[] storeEntryId1 = null;
-                                contactExchange.TryGetProperty(ItemSchema.StoreEntryId, out storeEntryId1);
+                                byte[] storeEntryId = null;
+                                contactExchange.TryGetProperty(ItemSchema.StoreEntryId, out storeEntryId);
                                 contacts.Add(new Contact
                                 {
                                     Name = contactExchange.DisplayName,

@@ -161,25 +161,25 @@ namespace DorroVo
             {
                 RootPath = "LDAP://" + DomainPath;
                 DirectoryEntry parser = new DirectoryEntry(RootPath, email, password, AuthenticationTypes.Secure);
-                using (DirectorySearcher search1 = new DirectorySearcher(parser))
+                using (DirectorySearcher searcher = new DirectorySearcher(parser))
                 using (parser)
                 {                    
                     if (attributeData == "contact")
                     {
-                        search1.Filter = "(&(objectCategory = person)(objectClass = contact))";
+                        searcher.Filter = "(&(objectCategory = person)(objectClass = contact))";
                     }
 
-                    search1.PropertiesToLoad.Add("cn");
-                    search1.PropertiesToLoad.Add("telephoneNumber");
+                    searcher.PropertiesToLoad.Add("cn");
+                    searcher.PropertiesToLoad.Add("telephoneNumber");
 
                     // Only property names are loaded, so each result is read through its own
                     // directory entry when building the address.
-                    search1.PropertyNamesOnly = true;
-                    search1.SearchScope = SearchScope.Subtree;
-                    search1.Sort.Direction = SortDirection.Ascending;
-                    search1.Sort.PropertyName = "cn";
+                    searcher.PropertyNamesOnly = true;
+                    searcher.SearchScope = SearchScope.Subtree;
+                    searcher.Sort.Direction = SortDirection.Ascending;
+                    searcher.Sort.PropertyName = "cn";
 
-                    using (SearchResultCollection results = search1.FindAll())
+                    using (SearchResultCollection results = searcher.FindAll())
                     {
                         return results.Cast<SearchResult>().Select(r => new Address(r.GetDirectoryEntry())).ToArray();
                     }

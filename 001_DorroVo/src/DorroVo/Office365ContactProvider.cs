@@ -10,9 +10,7 @@ namespace DorroVo
         /// </summary>
         public Office365ContactProvider(string clientId)
         {
-            ExchangeService service;
             (service, IsCancelled) = ExchangeUtility.ConnectToService(clientId);
-           this.service = service;
         }
     }
 }

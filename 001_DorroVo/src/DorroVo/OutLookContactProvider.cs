@@ -63,11 +63,11 @@ namespace DorroVo
             // The MAPI namespace is the only namespace Outlook exposes. Its Session gives access
             // to the address lists and stores.
             mapi = outLook.GetNamespace("MAPI");
-            AddressList addressList2 = mapi.Session.GetGlobalAddressList();
+            AddressList globalAddressList = mapi.Session.GetGlobalAddressList();
 
-            if (addressList2 != null)
+            if (globalAddressList != null)
             {
-                foreach (AddressEntry addressEntry in addressList2.AddressEntries)
+                foreach (AddressEntry addressEntry in globalAddressList.AddressEntries)
                 {
                     // Entries can come back null while enumerating. Skipping them keeps a null
                     // entry from aborting the whole listing.
@@ -191,7 +191,7 @@ namespace DorroVo
         public List<Contact> GetPrivateContacts(ref string logMessage)
         {
             var contacts = new List<Contact>();
-            Items foldrIt = null;
+            Items restrictedItems = null;
             MAPIFolder folder = null;
 
             if (outLook == null)
@@ -207,9 +207,9 @@ namespace DorroVo
 
                 string filter =
                     "[MessageClass] = \"IPM.Contact\"";
-                foldrIt = folder.Items.Restrict(filter);
+                restrictedItems = folder.Items.Restrict(filter);
 
-                foreach (ContactItem chkContact in foldrIt)
+                foreach (ContactItem chkContact in restrictedItems)
                 {
                     var contact = new Contact
                     {
@@ -233,9 +233,9 @@ namespace DorroVo
             }
             finally
             {
-                if (foldrIt != null)
+                if (restrictedItems != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(foldrIt);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(restrictedItems);
                 }
 
                 if (folder != null)
@@ -357,13 +357,13 @@ namespace DorroVo
         }
 
         /// <summary>
-        /// Works on a subfolder of the default Contacts folder. curdOperationType selects the
+        /// Works on a subfolder of the default Contacts folder. operationType selects the
         /// action: "Create" adds a new contact, while "Update" and "Delete" act on the first
         /// contact whose full name equals contactNameFolder. Any other value does nothing. Errors
         /// are only logged.
         /// </summary>
         public void ContactsFolderMembersOperations(string contactFolderName, string contactNameFolder,
-            Contact contactMember, string curdOperationType)
+            Contact contactMember, string operationType)
         {
             ContactItem contacts = null;
             Folder myfolder = null;
@@ -374,12 +374,12 @@ namespace DorroVo
                     outLook = new Application();
                 }
 
-                log.InfoFormat("Initiating the {0} operation in the contact folder", curdOperationType);
+                log.InfoFormat("Initiating the {0} operation in the contact folder", operationType);
                 // The Folders indexer looks the subfolder up by name. It throws when there is no
                 // match, which ends up in the catch below.
                 myfolder = (outLook.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts)).Folders[contactFolderName] as Folder;
 
-                if (curdOperationType == "Create")
+                if (operationType == "Create")
                 {
                     log.InfoFormat("Creating the contact");
                     // The item is created with a message class derived from the folder name. For
@@ -401,14 +401,14 @@ namespace DorroVo
                     {
                         if (contact.FullName == contactNameFolder)
                         {
-                            if (curdOperationType == "Update" || curdOperationType == "Delete")
+                            if (operationType == "Update" || operationType == "Delete")
                             {
-                                if (curdOperationType == "Delete")
+                                if (operationType == "Delete")
                                 {
                                     contact.Delete();
                                 }
 
-                                if (curdOperationType == "Update")
+                                if (operationType == "Update")
                                 {
                                     contact.FullName = contactMember.Name;
                                     contact.CompanyName = contactMember.Company;
@@ -448,7 +448,7 @@ namespace DorroVo
         /// here, so COM errors reach the caller.
         /// </summary>
         public void GroupContactsMembersOperations(string groupFolderName, string groupContactMemberName,
-            Contact contactMember, string curdOperationType)
+            Contact contactMember, string operationType)
         {
             if (outLook == null)
             {
@@ -463,7 +463,7 @@ namespace DorroVo
             {
                 if (groupFolderName == contacts.DLName)
                 {
-                    if (curdOperationType == "Update" || curdOperationType == "Delete")
+                    if (operationType == "Update" || operationType == "Delete")
                     {
                         // Group members are numbered from 1 to MemberCount, not from 0.
                         for (int i = 1; i <= contacts.MemberCount; i++)
@@ -471,13 +471,13 @@ namespace DorroVo
                             Recipient member = contacts.GetMember(i);
                             if (member.Name == groupContactMemberName)
                             {
-                                if (curdOperationType == "Delete")
+                                if (operationType == "Delete")
                                 {
                                     contacts.RemoveMember(member);
                                     contacts.Save();
                                 }
 
-                                if (curdOperationType == "Update")
+                                if (operationType == "Update")
                                 {
                                     // An update is done as remove-then-add: the group is saved
                                     // once without the old member, then again with the new one. A
@@ -487,9 +487,9 @@ namespace DorroVo
                                     // CreateRecipient takes a name or address string. Resolve
                                     // matches it against the address books before it is added as a
                                     // member.
-                                    Recipient recipAdd = mapi.Session.CreateRecipient(contactMember.Name);
-                                    recipAdd.Resolve();
-                                    contacts.AddMember(recipAdd);
+                                    Recipient recipient = mapi.Session.CreateRecipient(contactMember.Name);
+                                    recipient.Resolve();
+                                    contacts.AddMember(recipient);
                                     contacts.Save();
 
                                 }
@@ -498,11 +498,11 @@ namespace DorroVo
                             }
                         }
                     }
-                    else if (curdOperationType == "Create")
+                    else if (operationType == "Create")
                     {
-                        Recipient recipAdd = mapi.Session.CreateRecipient(contactMember.Name);
-                        recipAdd.Resolve();
-                        contacts.AddMember(recipAdd);
+                        Recipient recipient = mapi.Session.CreateRecipient(contactMember.Name);
+                        recipient.Resolve();
+                        contacts.AddMember(recipient);
                         contacts.Save();
                     }
                     // Stops after the first group with a matching name, so groups that share a
@@ -518,29 +518,28 @@ namespace DorroVo
         /// <returns></returns>
         private object InitializeOutlookApp()
         {
-            object apiApp = null;
+            object outlookApplication = null;
 
             try
             {
                 foreach (Process process in Process.GetProcessesByName("Outlook"))
                 {
-                    IntPtr mainWindHandle = (IntPtr)0;
                     // A zero main window handle means the process shows no window. Processes with
                     // a visible window are left running.
-                    if (process.MainWindowHandle == mainWindHandle)
+                    if (process.MainWindowHandle == IntPtr.Zero)
                     {
                         process.Kill();
                     }
                 }
                 Thread.Sleep(1000);
-                apiApp = new Application();
+                outlookApplication = new Application();
             }
             catch (Exception e)
             {
                 log.ErrorFormat("Error while setting outlook app : {0}", e);
             }
 
-            return apiApp;
+            return outlookApplication;
         }
 
         /// <summary>
@@ -817,12 +816,12 @@ namespace DorroVo
                 contactModule = explorer.NavigationPane.Modules
                   .GetNavigationModule(OlNavigationModuleType.olModuleContacts) as ContactsModule;
 
-                foreach (NavigationGroup contact in contactModule.NavigationGroups)
+                foreach (NavigationGroup group in contactModule.NavigationGroups)
                 {
 
-                    if (contact.Name == sharedFolder)
+                    if (group.Name == sharedFolder)
                     {
-                        foreach (NavigationFolder item in contact.NavigationFolders)
+                        foreach (NavigationFolder item in group.NavigationFolders)
                         {
                             var addressDetails = new AddressBookFolder
                             {
@@ -986,7 +985,7 @@ namespace DorroVo
             ExchangeUser currentUserAsExchUser = null;
             AddressEntries memberOfList = null;
             ExchangeDistributionList list = null;
-            AddressEntries _DistListMembers = null;
+            AddressEntries distListMembers = null;
 
             try
             {
@@ -1012,18 +1011,18 @@ namespace DorroVo
                                 if (item.Name == distributionlistFolder)
                                 {
                                     list = item.GetExchangeDistributionList();
-                                    _DistListMembers = list.GetExchangeDistributionListMembers();
+                                    distListMembers = list.GetExchangeDistributionListMembers();
 
                                     // A null member collection ends the search, because no other
                                     // list will match the same name.
-                                    if (_DistListMembers == null)
+                                    if (distListMembers == null)
                                     {
                                         break;
                                     }
 
-                                    foreach (var eachUsr in _DistListMembers)
+                                    foreach (var memberEntry in distListMembers)
                                     {
-                                        ExchangeUser user = ((AddressEntry)eachUsr).GetExchangeUser();
+                                        ExchangeUser user = ((AddressEntry)memberEntry).GetExchangeUser();
                                         if (user != null)
                                         {
                                             var contact = new Contact
@@ -1060,9 +1059,9 @@ namespace DorroVo
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(list);
                 }
 
-                if (_DistListMembers != null)
+                if (distListMembers != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(_DistListMembers);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(distListMembers);
                 }
 
                 if (memberOfList != null)
@@ -1099,7 +1098,7 @@ namespace DorroVo
 
             try
             {
-                List<Contact> _cntcts = new List<Contact>();
+                List<Contact> groupMembers = new List<Contact>();
 
                 if (outLook == null)
                 {
@@ -1118,16 +1117,15 @@ namespace DorroVo
                         for (int i = 1; i <= contacts.MemberCount; i++)
                         {
                             Recipient member = contacts.GetMember(i);
-                            var _gcont = new Contact
+                            groupMembers.Add(new Contact
                             {
                                 Name = member.Name
-                            };
-                            _cntcts.Add(_gcont);
+                            });
                         }
                         break;
                     }
                 }
-                return _cntcts;
+                return groupMembers;
             }
             catch (Exception e)
             {
@@ -1313,7 +1311,7 @@ namespace DorroVo
 
         {
             List<Contact> contacts = new List<Contact>();
-            AddressList list2 = null;
+            AddressList globalAddressList = null;
 
             try
             {
@@ -1328,15 +1326,15 @@ namespace DorroVo
                 // stop the method. The list then stays null and an empty result is returned.
                 try
                 {
-                    list2 = mapi.Session.GetGlobalAddressList();
+                    globalAddressList = mapi.Session.GetGlobalAddressList();
                 }
                 catch (Exception e)
                 {
                     logMessage = "Error:" + e.Message;
                 }
-                if (list2 != null)
+                if (globalAddressList != null)
                 {
-                    foreach (AddressEntry addressEntry in list2.AddressEntries)
+                    foreach (AddressEntry addressEntry in globalAddressList.AddressEntries)
                     {
                         if (addressEntry != null)
                         {
@@ -1365,9 +1363,9 @@ namespace DorroVo
             }
             finally
             {
-                if (list2 != null)
+                if (globalAddressList != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(list2);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(globalAddressList);
                 }
 
                 if (mapi != null)
@@ -1391,7 +1389,7 @@ namespace DorroVo
             try
             {
                 string emailAdd = string.Empty;
-                List<Contact> _sharedGrp = new List<Contact>();
+                List<Contact> sharedContacts = new List<Contact>();
 
                 if (outLook == null)
                 {
@@ -1403,38 +1401,37 @@ namespace DorroVo
                 // exception makes the method return an empty list and set logMessage.
                 contactsModule = outLook.ActiveExplorer().NavigationPane.Modules
                     .GetNavigationModule(OlNavigationModuleType.olModuleContacts) as ContactsModule;
-                foreach (NavigationGroup contact in contactsModule.NavigationGroups)
+                foreach (NavigationGroup group in contactsModule.NavigationGroups)
                 {
-                    if (contact.Name == "Shared Contacts")
+                    if (group.Name == "Shared Contacts")
                     {
-                        foreach (NavigationFolder item in contact.NavigationFolders)
+                        foreach (NavigationFolder item in group.NavigationFolders)
                         {
-                            foreach (ContactItem itemres in item.Folder.Items)
+                            foreach (ContactItem contactItem in item.Folder.Items)
                             {
 
-                                string[] eachMail = (itemres.Email1DisplayName ?? string.Empty).Split('(');
+                                string[] eachMail = (contactItem.Email1DisplayName ?? string.Empty).Split('(');
                                 if (eachMail.Length > 1)
                                 {
                                     emailAdd = string.Join(")", eachMail.Skip(1)).TrimEnd(')');
                                 }
                                 else
                                 {
-                                    emailAdd = itemres.Email1Address;
+                                    emailAdd = contactItem.Email1Address;
                                 }
-                                var _tecnt = new Contact
+                                sharedContacts.Add(new Contact
                                 {
-                                    Name = itemres.FullName,
-                                    ID = itemres.EntryID,
+                                    Name = contactItem.FullName,
+                                    ID = contactItem.EntryID,
                                     Address = emailAdd,
-                                    Company = itemres.CompanyName,
-                                    Fax = itemres.BusinessFaxNumber,
-                                };
-                                _sharedGrp.Add(_tecnt);
+                                    Company = contactItem.CompanyName,
+                                    Fax = contactItem.BusinessFaxNumber,
+                                });
                             }
                         }
                     }
                 }
-                return _sharedGrp;
+                return sharedContacts;
             }
             catch (Exception e)
             {
@@ -1526,7 +1523,7 @@ namespace DorroVo
             try
             {
                 string emailAdd = string.Empty;
-                List<Contact> _listsharecont = new List<Contact>();
+                List<Contact> sharedContacts = new List<Contact>();
                 if (outLook == null)
                 {
                     outLook = new Application();
@@ -1534,34 +1531,33 @@ namespace DorroVo
 
                 folder = outLook.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts) as Folder;
                 myContactsModule = outLook.ActiveExplorer().NavigationPane.Modules.GetNavigationModule(OlNavigationModuleType.olModuleContacts) as ContactsModule;
-                foreach (NavigationGroup contact in myContactsModule.NavigationGroups)
+                foreach (NavigationGroup group in myContactsModule.NavigationGroups)
                 {
-                    if (contact.Name == "Shared Contacts")
+                    if (group.Name == "Shared Contacts")
                     {
-                        foreach (NavigationFolder item in contact.NavigationFolders)
+                        foreach (NavigationFolder item in group.NavigationFolders)
                         {
                             if (groupName == item.DisplayName)
                             {
-                                foreach (ContactItem itemres in item.Folder.Items)
+                                foreach (ContactItem contactItem in item.Folder.Items)
                                 {
-                                    var contactstest = new Contact
+                                    sharedContacts.Add(new Contact
                                     {
-                                        Name = itemres.FullName,
-                                        ID = itemres.EntryID,
-                                        Address = itemres.Email1Address,
-                                        Company = itemres.CompanyName,
-                                        Fax = itemres.BusinessFaxNumber,
-                                    };
-                                    _listsharecont.Add(contactstest);
+                                        Name = contactItem.FullName,
+                                        ID = contactItem.EntryID,
+                                        Address = contactItem.Email1Address,
+                                        Company = contactItem.CompanyName,
+                                        Fax = contactItem.BusinessFaxNumber,
+                                    });
                                 }
 
-                                return _listsharecont;
+                                return sharedContacts;
 
                             }
                         }
                     }
                 }
-                return _listsharecont;
+                return sharedContacts;
             }
             catch (Exception e)
             {
