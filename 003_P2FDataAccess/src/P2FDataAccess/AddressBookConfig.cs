@@ -408,10 +408,10 @@ namespace P2FDataAccess
                                         // A failed delete stops the whole save, and later rows are
                                         // not sent. A failed delete in a private folder is not
                                         // checked here.
-                                        Response status_inner = GlobalData.ExchangeProvider.DeleteContact(GetContact(contactId_old_ID_column, contactInfoName_old, contactInfoCompany_old, contactInfoFaxNumber_old));
-                                        if (!status_inner.Success)
+                                        Response deleteResponse = GlobalData.ExchangeProvider.DeleteContact(GetContact(contactId_old_ID_column, contactInfoName_old, contactInfoCompany_old, contactInfoFaxNumber_old));
+                                        if (!deleteResponse.Success)
                                         {
-                                            return status_inner;
+                                            return deleteResponse;
                                         }
                                     }
                                 }
@@ -424,10 +424,10 @@ namespace P2FDataAccess
                                     }
                                     else
                                     {
-                                        Response status_inner = GlobalData.Office365Provider.DeleteContact(GetContact(contactId_old_ID_column, contactInfoName_old, contactInfoCompany_old, contactInfoFaxNumber_old));
-                                        if (!status_inner.Success)
+                                        Response deleteResponse = GlobalData.Office365Provider.DeleteContact(GetContact(contactId_old_ID_column, contactInfoName_old, contactInfoCompany_old, contactInfoFaxNumber_old));
+                                        if (!deleteResponse.Success)
                                         {
-                                            return status_inner;
+                                            return deleteResponse;
                                         }
                                     }
                                 }
@@ -799,11 +799,11 @@ namespace P2FDataAccess
                                             // Rows before this one have already been applied
                                             // locally and remotely (new contacts are written
                                             // first), and rows after it are not processed.
-                                            Response status_inner = GlobalData.ExchangeProvider.DeleteContact(GetContact(existingContactEntry));
-                                            if (!status_inner.Success)
+                                            Response deleteResponse = GlobalData.ExchangeProvider.DeleteContact(GetContact(existingContactEntry));
+                                            if (!deleteResponse.Success)
                                             {
                                                 contactStore.AddContacts(contactsToAdd);
-                                                return status_inner;
+                                                return deleteResponse;
                                             }
                                         }
                                     }
@@ -816,11 +816,11 @@ namespace P2FDataAccess
                                         }
                                         else
                                         {
-                                            Response status_inner = GlobalData.Office365Provider.DeleteContact(GetContact(existingContactEntry));
-                                            if (!status_inner.Success)
+                                            Response deleteResponse = GlobalData.Office365Provider.DeleteContact(GetContact(existingContactEntry));
+                                            if (!deleteResponse.Success)
                                             {
                                                 contactStore.AddContacts(contactsToAdd);
-                                                return status_inner;
+                                                return deleteResponse;
                                             }
                                         }
                                     }
@@ -1079,8 +1079,7 @@ namespace P2FDataAccess
             if (!System.IO.File.Exists(fileContacts))
             {
                log.InfoFormat("Contacts file does not yet exist, creating {0}", fileContacts);
-                List<ContactStoreProvider.Contact> placeholdercontactEmpty = new List<ContactStoreProvider.Contact>();
-                return placeholdercontactEmpty;
+                return new List<ContactStoreProvider.Contact>();
             }
 
             // Construct an instance of the XmlSerializer with the type

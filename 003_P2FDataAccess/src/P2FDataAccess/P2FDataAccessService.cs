@@ -1692,9 +1692,9 @@ namespace P2FDataAccess
         {
             List<Contact> printToFaxContacts = new List<Contact>();
             // No catch here. An unknown book name or a store error passes to the caller.
-            var scp = AddressBookConfig.GetContactStoreProvider(AddressBookName);
-            var cs = scp.Get(AddressBookName);
-            var contacts = cs.ListContacts();
+            var contactStoreProvider = AddressBookConfig.GetContactStoreProvider(AddressBookName);
+            var contactStore = contactStoreProvider.Get(AddressBookName);
+            var contacts = contactStore.ListContacts();
 
             foreach (ContactStoreProvider.Contact contact in contacts)
             {
@@ -1923,14 +1923,14 @@ namespace P2FDataAccess
                         return response;
                     }
 
-                    ContactStoreProvider.IContactStore op_store = ContactStoreProvider.ContactStoreFactory.NewLocalContactStore();
-                    op_store.Name = addressBookName;
+                    ContactStoreProvider.IContactStore importedStore = ContactStoreProvider.ContactStoreFactory.NewLocalContactStore();
+                    importedStore.Name = addressBookName;
                     // An imported book lives in a subfolder named after the book, inside the
                     // chosen location.
-                    op_store.SetLocation(Path.Combine(addressBookLocation, addressBookName));
+                    importedStore.SetLocation(Path.Combine(addressBookLocation, addressBookName));
                     try
                     {
-                        AddressBookConfig.RemoteContactStoreProvider.Create(op_store);
+                        AddressBookConfig.RemoteContactStoreProvider.Create(importedStore);
                     }
                     catch (Exception ex)
                     {
@@ -1973,13 +1973,13 @@ namespace P2FDataAccess
                     }
 
 
-                    ContactStoreProvider.IContactStore store_new = ContactStoreProvider.ContactStoreFactory.NewLocalContactStore();
-                    store_new.Name = importedAddressBookName;
-                    store_new.SetLocation(addressBookLocation);
+                    ContactStoreProvider.IContactStore sharedStore = ContactStoreProvider.ContactStoreFactory.NewLocalContactStore();
+                    sharedStore.Name = importedAddressBookName;
+                    sharedStore.SetLocation(addressBookLocation);
 
                     try
                     {
-                        AddressBookConfig.RemoteContactStoreProvider.Create(store_new);
+                        AddressBookConfig.RemoteContactStoreProvider.Create(sharedStore);
                     }
                     catch (Exception ex)
                     {
@@ -2396,7 +2396,7 @@ namespace P2FDataAccess
                         if (excludeSystemCoverPages && coverPage.OwnerType == "System") continue;
 
                         //Add each coverpage to the ui coverpage list
-                        var currenctCoverPage = new P2FModels.CoverPage()
+                        var currentCoverPage = new P2FModels.CoverPage()
                         {
                             CoverPageName = coverPage.Name,
                             CoverPageId = coverPage.CoverPageId,
@@ -2407,7 +2407,7 @@ namespace P2FDataAccess
                             GlobalData.UserAccountDefault.UserAccountCoverPageId = coverPage.CoverPageId;
                             GlobalData.UserAccountDefault.UserAccountCoverPageName = coverPage.Name;
                         }
-                        listCoverPages.Add(currenctCoverPage);
+                        listCoverPages.Add(currentCoverPage);
                     }
 
                     log.Info("Cover pages added successfully");

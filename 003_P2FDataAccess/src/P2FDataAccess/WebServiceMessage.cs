@@ -1268,13 +1268,13 @@ namespace P2FDataAccess
                                 {
                                     var urlParts = url.Split('|');
                                     string initialConnection = null;
-                                    string connectionWhereIGotMyFail = null;
+                                    string connectionToUse = null;
 
                                     // Tries each address at most once. The loop ends early only
                                     // through the break below, since the increment step resets the
                                     // candidate to null after each pass. When every address is
                                     // cooling down, the candidate is null after the loop.
-                                    for (int retry = 0; connectionWhereIGotMyFail == null && retry < urlParts.GetLength(0); retry++, connectionWhereIGotMyFail = null)
+                                    for (int retry = 0; connectionToUse == null && retry < urlParts.GetLength(0); retry++, connectionToUse = null)
                                     {
                                         int indexOfStringToUse = 0;
 
@@ -1302,18 +1302,18 @@ namespace P2FDataAccess
                                                 (key, oldvalue) => iNextIndex);
                                         }
 
-                                        connectionWhereIGotMyFail = urlParts[indexOfStringToUse];
+                                        connectionToUse = urlParts[indexOfStringToUse];
 
                                         if (retry == 0)
                                         {
-                                            initialConnection = connectionWhereIGotMyFail;
+                                            initialConnection = connectionToUse;
                                         }
 
                                         // An address seen for the first time is stored as usable
                                         // from ten seconds ago, so it counts as out of cooldown at
                                         // once. An address stays skipped while its stored time is
                                         // still in the future.
-                                        if (ConnectionUsable.GetOrAdd(connectionWhereIGotMyFail, DateTime.Now.Subtract(TimeSpan.FromSeconds(10))) < DateTime.Now)
+                                        if (ConnectionUsable.GetOrAdd(connectionToUse, DateTime.Now.Subtract(TimeSpan.FromSeconds(10))) < DateTime.Now)
                                         {
                                             //We found one that is not in a cooldown period. We're going to use it.
                                             break;
@@ -1323,7 +1323,7 @@ namespace P2FDataAccess
                                     // This is reached only when every address is cooling down. The
                                     // first address chosen in this pass is then used anyway, so a
                                     // send is always tried.
-                                    if (connectionWhereIGotMyFail == null)
+                                    if (connectionToUse == null)
                                     {
                                         //If we haven't found something to use that isn't in a cooldown state, just use the first one that is
                                         //in a cooldown state.
@@ -1332,7 +1332,7 @@ namespace P2FDataAccess
                                     else
                                     {
                                         //Otherwise, use the one we found.
-                                        faxWS.Url = connectionWhereIGotMyFail;
+                                        faxWS.Url = connectionToUse;
                                     }
                                 }
 

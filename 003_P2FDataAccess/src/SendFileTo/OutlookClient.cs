@@ -10,7 +10,7 @@ namespace SendFileTo
         /// <summary>
         /// Sets the shared flag whenever Outlook raises ItemSend; the send is never cancelled.
         /// </summary>
-        void otApp_ItemSend(object Item, ref bool Cancel)
+        void outlookApp_ItemSend(object Item, ref bool Cancel)
         {
             MailSentStatus = true;
         }
