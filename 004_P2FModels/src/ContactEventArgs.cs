@@ -4,7 +4,7 @@ namespace P2FModels
 {
     public class ContactChangedEventArgs : EventArgs
     {
-        public UserConfirmation UCofirmation { get; set; }
+        public UserConfirmation UserConfirmation { get; set; }
         public ContactDetails EntryData { get; set; }
         public WindowResult Result { get; set; }
     }

@@ -97,14 +97,14 @@ namespace P2FModels
         public static string Decrypt_Obsolete(string value)
         {
             SymmetricAlgorithm algorithm = GetSymetricAlgorithm();
-            byte[] byte_value = Convert.FromBase64String(value);
+            byte[] encryptedBytes = Convert.FromBase64String(value);
             Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(hash, salt);
             algorithm.Key = pdb.GetBytes(algorithm.KeySize / 8);
             algorithm.IV = pdb.GetBytes(algorithm.BlockSize / 8);
             using (MemoryStream msDecrypt = new MemoryStream())
             {
                 using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, algorithm.CreateDecryptor(), CryptoStreamMode.Write))
-                    csDecrypt.Write(byte_value, 0, byte_value.Length);
+                    csDecrypt.Write(encryptedBytes, 0, encryptedBytes.Length);
                 byte[] decrypted = msDecrypt.ToArray();
                 return Encoding.UTF8.GetString(decrypted);
             }
@@ -120,7 +120,7 @@ namespace P2FModels
         public static string Encrypt_Obsolete(string value)
         {
             SymmetricAlgorithm algorithm = GetSymetricAlgorithm();
-            byte[] vales = Encoding.UTF8.GetBytes(value);
+            byte[] plainBytes = Encoding.UTF8.GetBytes(value);
 
             Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(hash, salt);
             algorithm.Key = pdb.GetBytes(algorithm.KeySize / 8);
@@ -128,7 +128,7 @@ namespace P2FModels
             using (MemoryStream msEncrypt = new MemoryStream())
             {
                 using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, algorithm.CreateEncryptor(), CryptoStreamMode.Write))
-                    csEncrypt.Write(vales, 0, vales.Length);
+                    csEncrypt.Write(plainBytes, 0, plainBytes.Length);
                     byte[] encrypted = msEncrypt.ToArray();
                     return Convert.ToBase64String(encrypted);
             }
@@ -199,8 +199,7 @@ namespace P2FModels
             if (value == null)
                 return string.Empty;
 
-            string result = string.Empty;
-            result = Regex.Replace(value, "[^0-9]+", string.Empty, RegexOptions.IgnoreCase);
+            string result = Regex.Replace(value, "[^0-9]+", string.Empty, RegexOptions.IgnoreCase);
 
             return result ?? "";
         }
@@ -268,28 +267,28 @@ namespace P2FModels
             }
         }
 
-        private static void DeleteDirectory(string target_dir)
+        private static void DeleteDirectory(string targetDirectory)
         {
             try
             {
-                DeleteAllContentsInDirectory(target_dir);
+                DeleteAllContentsInDirectory(targetDirectory);
 
-                Directory.Delete(target_dir, false);
+                Directory.Delete(targetDirectory, false);
             }
             catch (Exception ex)
             {
-                log.Warn("Error while deleting " + target_dir, ex);
+                log.Warn("Error while deleting " + targetDirectory, ex);
             }
 
         }
 
-        private static void DeleteAllContentsInDirectory(string target_dir)
+        private static void DeleteAllContentsInDirectory(string targetDirectory)
         {
             try
             {
                 log.Info("Trying to delete Print2Fax ProgramData files...");
-                string[] files = Directory.GetFiles(target_dir);
-                string[] directories = Directory.GetDirectories(target_dir);
+                string[] files = Directory.GetFiles(targetDirectory);
+                string[] directories = Directory.GetDirectories(targetDirectory);
 
                 foreach (string file in files)
                 {
@@ -297,11 +296,11 @@ namespace P2FModels
                     {
                         File.SetAttributes(file, FileAttributes.Normal);
                         File.Delete(file);
-                        log.Info(file + " deleted from " + target_dir);
+                        log.Info(file + " deleted from " + targetDirectory);
                     }
                     catch (Exception ex)
                     {
-                        log.Error("Failed to delete " + file + " from " + target_dir, ex);
+                        log.Error("Failed to delete " + file + " from " + targetDirectory, ex);
                     }
                 }
 
