@@ -53,7 +53,7 @@ namespace Print2Fax.Converters
                         // loop.
                         currentAttempt = allowedAttempts + 1;
                     }
-                    catch (Exception _ex)
+                    catch (Exception ex)
                     {
                         log.DebugFormat("Failed to convert the file {0} to image format in the {1} attempt", tifPath, currentAttempt);
                         currentAttempt++;
@@ -66,7 +66,7 @@ namespace Print2Fax.Converters
                         }
                         else
                         {
-                            throw _ex;
+                            throw ex;
                         }
                     }
                 }

@@ -259,7 +259,7 @@ namespace Print2Fax.Service
                 // read the LocalXMl and set the last logged in user as default
                 string[] fileList = System.IO.Directory.GetFiles(accountFilePath, @"Print2fax_*.xml");
 
-                bool camefromlogin = false;
+                bool cameFromLogin = false;
                 for (int i = 0; i < fileList.Length; i++)
                 {
                     string file = fileList[i];
@@ -277,13 +277,13 @@ namespace Print2Fax.Service
 
                             // A stored username and password with a zero customer id is treated as
                             // a saved credential login, so the full auto-login runs instead of a
-                            // token check. The caller marks camefromlogin so the credentials are
+                            // token check. The caller marks cameFromLogin so the credentials are
                             // not saved a second time.
                             if (userdata[0].Username != null && userdata[0].Password != null && userdata[0].CustomerId == 0)
                             {
                                 log.InfoFormat(@"Initiating the login process for the user {0}", userdata[0].Username);
                                 await ProcessAutoLogin(true);
-                                camefromlogin = true;
+                                cameFromLogin = true;
                                 break;
                             }
                             else if (userdata[0].Username != null && (userdata[0].Password != null || !string.IsNullOrEmpty(accessToken)))
@@ -368,7 +368,7 @@ namespace Print2Fax.Service
                 }
 
                 // save the dummy user credentials in case of first run
-                if (GlobalData.HasLogin && !camefromlogin)
+                if (GlobalData.HasLogin && !cameFromLogin)
                 {
                     log.InfoFormat(@"Saving credetial informations");
                     P2FDataAccessService.SaveCredentials(ConfigSettings.RememberCredentialsOnApplicationExit);

@@ -28,7 +28,7 @@ namespace Print2Fax.Service
     /// </summary>
     public class SSOLoginService : ILoginService
     {
-        private string accesstoken, refreshToken;
+        private string accessToken, refreshToken;
         private System.Timers.Timer refreshTokenTimer = new System.Timers.Timer();
         public int CustomerId;
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
@@ -159,7 +159,7 @@ namespace Print2Fax.Service
                 //update user inforamtion accesss, refresh tokens, access token expires
                 PopulateUserClaims(loginResult.User);
 
-                accesstoken = loginResult.AccessToken;
+                accessToken = loginResult.AccessToken;
                 refreshToken = loginResult.RefreshToken;
                 // If the ctOwnerCustomerId claim is missing, CustomerId stays at 0 and the login
                 // fails here.
@@ -374,8 +374,8 @@ namespace Print2Fax.Service
                 {
 
                     // These checks use the fields set by the caller, so callers must assign
-                    // accesstoken and refreshToken before calling.
-                    if (string.IsNullOrEmpty(accesstoken))
+                    // accessToken and refreshToken before calling.
+                    if (string.IsNullOrEmpty(accessToken))
                     {
                         log.DebugFormat("AccessToken returns null value");
                         return false;
@@ -461,7 +461,7 @@ namespace Print2Fax.Service
                     log.Info("New access token obtained");
                     // The fields are updated first because SetTokenAndInitiateTimer checks them
                     // before storing the response.
-                    this.accesstoken = response.AccessToken;
+                    this.accessToken = response.AccessToken;
                     this.refreshToken = response.RefreshToken;
                     return SetTokenAndInitiateTimer(response);
                 }

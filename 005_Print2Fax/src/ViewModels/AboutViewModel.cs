@@ -125,22 +125,22 @@ namespace Print2Fax.ViewModels
             {
                 log.Info("Technical Assistance command Invoked");
                 string appDatafilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Print2Fax\\";
-                string base_dir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string baseDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 //Copy to temp directory for zipping
                 if (Directory.Exists(TempConfigLogFolder))
                     Directory.Delete(TempConfigLogFolder, true);
                 Directory.CreateDirectory(TempConfigLogFolder);
 
-                if (Directory.Exists(base_dir))
+                if (Directory.Exists(baseDirectory))
                 {
                     log.Info("Technical Assistance Command- AppConfig file capturing starts");
                     Directory.CreateDirectory(TempConfigLogFolder + "\\AppConfig");
                     // Only the base directory's existence is checked. If the config file is
-                    // missing, config_file[0] throws and the catch removes the whole processing
+                    // missing, configFiles[0] throws and the catch removes the whole processing
                     // folder, so no package is built.
-                    string[] config_file = Directory.GetFiles(base_dir, "Print2Fax.exe.config");
+                    string[] configFiles = Directory.GetFiles(baseDirectory, "Print2Fax.exe.config");
                     string destFile = Path.Combine((TempConfigLogFolder + "\\AppConfig\\"), "Print2Fax.exe.config");
-                    File.Copy(config_file[0], destFile, true);
+                    File.Copy(configFiles[0], destFile, true);
                     log.Info("Technical Assistance Command- AppConfig file capturing End");
                 }
 

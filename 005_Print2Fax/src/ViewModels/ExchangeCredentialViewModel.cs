@@ -136,11 +136,11 @@ namespace Print2Fax.ViewModels
                     Cursor.Current = Cursors.WaitCursor;
 
                     // Returns true only when the server accepted these credentials.
-                    bool flag = P2FDataAccessService.GetExchangeProvider(this.Email, this.Password);
+                    bool connected = P2FDataAccessService.GetExchangeProvider(this.Email, this.Password);
 
                     Cursor.Current = Cursors.Default;
 
-                    if (flag)
+                    if (connected)
                     {
                         log.InfoFormat("Exchange server connected successfully.");
 

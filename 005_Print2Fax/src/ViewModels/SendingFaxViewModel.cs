@@ -494,8 +494,8 @@ namespace Print2Fax.ViewModels
                     // The grid items are assumed to be Contact; any other item type makes userData
                     // null and throws.
                     Contact userData = row as Contact;
-                    string temp = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", userData.Name, userData.Faxnumber, userData.Jobnumber, userData.Status, userData.Scheduledon, userData.Completedon.ToString(dateTimeFormat, CultureInfo.InvariantCulture));
-                    text.AppendLine(temp);
+                    string line = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", userData.Name, userData.Faxnumber, userData.Jobnumber, userData.Status, userData.Scheduledon, userData.Completedon.ToString(dateTimeFormat, CultureInfo.InvariantCulture));
+                    text.AppendLine(line);
                 }
 
                 System.Windows.Clipboard.SetDataObject(text.ToString(), true);

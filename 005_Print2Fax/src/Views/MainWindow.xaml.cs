@@ -125,7 +125,7 @@ namespace Print2Fax.Views
             this.PreferencesMenuItem.Size = new System.Drawing.Size(154, 22);
             this.PreferencesMenuItem.Text = "Settings";
             this.PreferencesMenuItem.Visible = false;
-            this.PreferencesMenuItem.Click += new System.EventHandler(this.toolStripMenuItem1_Click);
+            this.PreferencesMenuItem.Click += new System.EventHandler(this.PreferencesMenuItem_Click);
             // 
             // toolStripSeparator1
             // 
@@ -226,7 +226,7 @@ namespace Print2Fax.Views
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The instance containing the event data.</param>
-        private void toolStripMenuItem1_Click(object sender, EventArgs e)
+        private void PreferencesMenuItem_Click(object sender, EventArgs e)
         {
             // Reuses an open Settings window instead of opening a second one.
             var windowSetting = Application.Current.Windows.OfType<Settings>().FirstOrDefault();
