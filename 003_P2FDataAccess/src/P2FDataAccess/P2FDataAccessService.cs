@@ -619,11 +619,11 @@ namespace P2FDataAccess
         /// <summary>
         /// Connects with office365 service to create office365 provider.
         /// </summary>
-        public static bool GetOffice365Provider(string cliendId)
+        public static bool GetOffice365Provider(string clientId)
         {
             try
             {
-                GlobalData.Office365Provider = new Office365ContactProvider(cliendId);
+                GlobalData.Office365Provider = new Office365ContactProvider(clientId);
                 if (GlobalData.Office365Provider != null)
                 {
                     return GlobalData.Office365Provider.HasService;
