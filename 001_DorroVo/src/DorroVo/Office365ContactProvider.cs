@@ -1,5 +1,3 @@
-using Microsoft.Exchange.WebServices.Data;
-
 namespace DorroVo
 {
     public class Office365ContactProvider : ContactProvider
